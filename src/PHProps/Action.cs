@@ -1,0 +1,8 @@
+namespace Calvetix.XB.Epma.Data.PHProps
+{
+    public enum Action
+    {
+        Add,
+        Remove
+    }
+}

@@ -1,0 +1,9 @@
+namespace Calvetix.XB.Epma.Data.PHProps
+{
+    public enum AnalyzeMode
+    {
+        WholeArea,
+        PartialArea,
+        PartialLine
+    }
+}

@@ -1,0 +1,9 @@
+namespace Calvetix.XB.Epma.Data.PHProps
+{
+    public enum Axis
+    {
+        X,
+        Y,
+        C
+    }
+}

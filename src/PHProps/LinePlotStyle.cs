@@ -1,0 +1,9 @@
+namespace Calvetix.XB.Epma.Data.PHProps
+{
+    public enum LinePlotStyle
+    {
+        Point,
+        Line,
+        None
+    }
+}

@@ -1,0 +1,10 @@
+namespace Calvetix.XB.Epma.Data.PHProps
+{
+    public enum UndoType
+    {
+        Phase,
+        PartialArea,
+        PartialLine,
+        Identification
+    }
+}
