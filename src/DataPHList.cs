@@ -230,6 +230,7 @@ namespace Calvetix.XB.Epma.Data
                             ReportDataTypePH type = new ReportDataTypePH();
                             baseType.CopyTo(type);
                             type.PhaseName = prop.PhaseMapList[i].Name;
+                            type.PhaseIndex = i;
                             ret.Add(type);
 
                         }

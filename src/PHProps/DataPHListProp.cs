@@ -452,12 +452,12 @@ namespace Calvetix.XB.Epma.Data.PHProps
 
             double mole = 0;
             List<double> molList = new List<double>();
-            if (unit == ElementUnit.Element)
+            if (unit == ElementUnit.Valence)
             {
                 // 化学量論質量
                 foreach (ElementProp p in elements)
                 {
-                    // For the Element unit each value is weighted by its atomic weight and the
+                    // For the Valence unit each value is weighted by its atomic weight and the
                     // result is given as a percentage of the total. For example, values 1 and 2
                     // with weights 10 and 20 give 10 and 40, so 20 and 80 percent.
                     double x = ServiceBase<ConfigService>.Provider.Elements[p.Element].PhysicalConst.AtomicWeight * p.Value;
@@ -500,7 +500,7 @@ namespace Calvetix.XB.Epma.Data.PHProps
 
             switch (unit)
             {
-                case ElementUnit.Element:
+                case ElementUnit.Valence:
                     foreach (ElementProp p1 in id.Elements)
                     {
                         Element p1Element = p1.Element;

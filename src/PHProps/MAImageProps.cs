@@ -493,10 +493,10 @@ namespace Calvetix.XB.Epma.Data.PHProps
             this._maxIntensity = this._rawMax * this._compRate ;
 
             this._atomicWeight = 0.0;
-            // For weight units, the atomic weight is the sum over the composition of element
+            // For the Valence unit, the atomic weight is the sum over the composition of element
             // atomic weight times its value. Otherwise it is this element's atomic weight times
             // _compRate.
-            if (this.CompositionUnit == ElementUnit.Weight)
+            if (this.CompositionUnit == ElementUnit.Valence)
             {
                 foreach (ElementProp elements in CompositionList)
                 {

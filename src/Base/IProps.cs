@@ -1,0 +1,9 @@
+namespace Calvetix.XB.Epma.Base
+{
+    /// <summary>
+    /// プロパティクラスを表すインターフェースです。
+    /// </summary>
+    public interface IProps
+    {
+    }
+}
