@@ -1,0 +1,77 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using Xunit;
+
+namespace PhaseAnalysis.Tests
+{
+    public class HistogramTests
+    {
+        [Fact]
+        public void HistogramDrawsBarsAndTheAssignedElementInRed()
+        {
+            using (SampleMaps s = new SampleMaps())
+            using (Bitmap image = new Bitmap(300, 200, PixelFormat.Format32bppArgb))
+            {
+                Assert.True(s.List.DrawHistogramImage("Fe", image, true));
+                Rectangle plot = s.List.GetHistogramPlotBounds(image);
+                Assert.Equal(Rectangle.FromLTRB(10, 10, 250, plot.Bottom), plot);
+                // The tallest bar nearly reaches the top of the plot.
+                Assert.True(Pixels.Count(image, new Rectangle(plot.Left, plot.Top, plot.Width, 30), Pixels.Is(Color.Black)) > 0);
+                Assert.True(Pixels.Count(image, Rectangle.FromLTRB(plot.Right + 2, 0, 300, 20), c => c.R > 150 && c.G < 100) > 0);
+
+                using (Bitmap plain = new Bitmap(300, 200, PixelFormat.Format32bppArgb))
+                {
+                    s.Map.ThreeAxisAssigned = new Calvetix.XB.Epma.Data.PHProps.CombinationProp("Fe", "Si", "Fe");
+                    Assert.True(s.List.DrawHistogramImage("O", plain, true));
+                    Assert.Equal(0, Pixels.Count(plain, Rectangle.FromLTRB(plot.Right + 2, 0, 300, 20), c => c.R > 150 && c.G < 100));
+                }
+            }
+        }
+
+        [Fact]
+        public void UnknownElementFillsTheOutsideColourAndAnswersFalse()
+        {
+            using (SampleMaps s = new SampleMaps())
+            using (Bitmap image = new Bitmap(300, 200, PixelFormat.Format32bppArgb))
+            {
+                Assert.False(s.List.DrawHistogramImage("Cu", image, true));
+                Assert.Equal(300 * 200, Pixels.Count(image, Pixels.Is(s.List.DispSettingsProp.OutsideBGColor)));
+                Assert.Equal(-1f, s.List.PointToHistogram(100, "Cu", image));
+                Assert.Equal(-1, s.List.PointToHistogramScreen(50f, "Cu", image));
+            }
+        }
+
+        [Fact]
+        public void CancelStopsCountingAfterTheRowInProgress()
+        {
+            using (SampleMaps s = new SampleMaps())
+            using (Bitmap image = new Bitmap(300, 200, PixelFormat.Format32bppArgb))
+            {
+                List<int> progress = new List<int>();
+                s.List.HistogramReportProgress += (o, e) => { progress.Add(e.Percent); s.List.CancelHistogramImage(); };
+                Assert.True(s.List.DrawHistogramImage("Fe", image, false));
+                Assert.Equal(new[] { 3 }, progress);
+            }
+        }
+
+        [Fact]
+        public void HistogramCoordinatesMapTheScaleOntoThePlot()
+        {
+            using (SampleMaps s = new SampleMaps())
+            using (Bitmap image = new Bitmap(300, 200))
+            {
+                double min, max;
+                s.List.GetHistogramViewBounds("Fe", out min, out max);
+                Assert.Equal(10.0, min);
+                Assert.Equal(106.0, max);
+
+                Rectangle plot = s.List.GetHistogramPlotBounds(image);
+                Assert.Equal(plot.Left, s.List.PointToHistogramScreen(10f, "Fe", image));
+                Assert.Equal(plot.Right - 1, s.List.PointToHistogramScreen(106f, "Fe", image));
+                Assert.Equal(10f, s.List.PointToHistogram(plot.Left, "Fe", image), 3);
+                Assert.Equal(58f, s.List.PointToHistogram(plot.Left + (plot.Width - 1) / 2, "Fe", image), 0);
+            }
+        }
+    }
+}
