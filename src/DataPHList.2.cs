@@ -90,7 +90,8 @@ namespace Calvetix.XB.Epma.Data
 
             Bitmap phaseImage = new Bitmap(listProp.PhaseMapWidth, listProp.PhaseMapHeight, PixelFormat.Format32bppArgb);
             // The lock covers pathBounds only, so Scan0 is the box's top-left pixel and not (0,0).
-            BitmapData pImageData = phaseImage.LockBits(pathBounds, ImageLockMode.ReadWrite, phaseImage.PixelFormat);
+            BitmapData pImageLock = phaseImage.LockBits(new Rectangle(Point.Empty, phaseImage.Size), ImageLockMode.ReadWrite, phaseImage.PixelFormat);
+            BitmapData pImageData = RegionOf(pImageLock, pathBounds);
 
             Bitmap[] areaImage = new Bitmap[phase.AreaList.Count];
             BitmapData[] aImageData = new BitmapData[phase.AreaList.Count];
@@ -233,7 +234,7 @@ namespace Calvetix.XB.Epma.Data
                     reportHandler(this, new ReportProgressEventArgs(percent));
                 }
             }
-            phaseImage.UnlockBits(pImageData);
+            phaseImage.UnlockBits(pImageLock);
 
             for (int i = 0; i < phase.AreaList.Count; i++)
             {
@@ -530,8 +531,9 @@ namespace Calvetix.XB.Epma.Data
 
             // mapImage is locked only over pathBounds. Pixels outside the box, and those skipped
             // in PartialArea mode, keep their previous contents.
-            BitmapData pImageData = mapImage.LockBits(pathBounds,
+            BitmapData pImageLock = mapImage.LockBits(new Rectangle(Point.Empty, mapImage.Size),
                                     ImageLockMode.ReadWrite, mapImage.PixelFormat);
+            BitmapData pImageData = RegionOf(pImageLock, pathBounds);
 
             Bitmap[][] areaImage = new Bitmap[phaseMap.PhaseList.Count][];
             BitmapData[][] aImageData = new BitmapData[phaseMap.PhaseList.Count][];
@@ -689,7 +691,7 @@ namespace Calvetix.XB.Epma.Data
                 }
             }
 
-            mapImage.UnlockBits(pImageData);
+            mapImage.UnlockBits(pImageLock);
             for (int i = 0; i < phaseMap.PhaseList.Count; i++)
             {
                 for (int j = 0; j < phaseMap.PhaseList[i].AreaList.Count; j++)

@@ -429,7 +429,8 @@ namespace Calvetix.XB.Epma.Data
             int[] levelArray = new int[threeAxis.Width * threeAxis.Height];
             // The canvas stays locked through both pixel passes and is unlocked only before the
             // GDI+ drawing of the grid and outline.
-            BitmapData canvasData = canvas.LockBits(threeAxis, ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
+            BitmapData canvasLock = canvas.LockBits(new Rectangle(Point.Empty, canvas.Size), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
+            BitmapData canvasData = RegionOf(canvasLock, threeAxis);
 
             Bitmap maskBitmap;
             BitmapData data2;
@@ -630,7 +631,7 @@ namespace Calvetix.XB.Epma.Data
             }
 
             // キャンバスのlock解除
-            canvas.UnlockBits(canvasData);
+            canvas.UnlockBits(canvasLock);
 
             // The grid and outline are drawn on top after unlocking, so they stay visible over the
             // plotted points.

@@ -85,6 +85,22 @@ namespace Calvetix.XB.Epma.Data
 
         #region 画素の操作
         /// <summary>
+        /// ビットマップ全体のロックから、指定の矩形の部分を表すデータを作成します。
+        /// Under Mono, libgdiplus copies a lock that does not start at the origin back over the
+        /// bitmap shifted, so whole bitmaps are locked and a region of the lock is written.
+        /// </summary>
+        private static BitmapData RegionOf(BitmapData whole, Rectangle rect)
+        {
+            BitmapData region = new BitmapData();
+            region.Width = rect.Width;
+            region.Height = rect.Height;
+            region.Stride = whole.Stride;
+            region.PixelFormat = whole.PixelFormat;
+            region.Scan0 = new IntPtr(whole.Scan0.ToInt64() + (long)whole.Stride * rect.Y + rect.X * (Image.GetPixelFormatSize(whole.PixelFormat) / 8));
+            return region;
+        }
+
+        /// <summary>
         /// 32bpp ARGB の画素に色を書き込みます。
         /// </summary>
         private unsafe void SetPixel(BitmapData bmpData, int x, int y, Color color)

@@ -78,6 +78,7 @@ namespace PhaseAnalysis.Tests
 
                 // Only columns 10 to 19 of the Fe-rich half lie inside.
                 Assert.Equal(25f, feRich.AreaRatio, 3);
+                Assert.Equal(0, feRich.PhaseImage.GetPixel(5, 5).A);
                 Assert.Equal(Color.Red.ToArgb(), feRich.PhaseImage.GetPixel(15, 5).ToArgb());
             }
         }

@@ -1,0 +1,171 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Linq;
+using Calvetix.XB.Epma.Data;
+using Calvetix.XB.Epma.Data.PHProps;
+using Calvetix.XB.Epma.Types;
+using Xunit;
+
+namespace PhaseAnalysis.Tests
+{
+    public class ThreeAxisTests
+    {
+        static double Sum(int x, int y)
+        {
+            return SampleMaps.FeCounts(x, y) + SampleMaps.SiCounts(x, y) + SampleMaps.OCounts(x, y);
+        }
+
+        static SampleMaps WithPhases()
+        {
+            SampleMaps s = new SampleMaps();
+            SampleMaps.AddFeRichThreeAxisArea(s.AddPhase("Fe-rich", Color.Red));
+            SampleMaps.AddTwoAxisArea(s.AddPhase("Si-rich", Color.Blue), 0, 80, 50, 200);
+            s.List.MakeAllPhaseImage(0);
+            return s;
+        }
+
+        [Fact]
+        public void TernaryPlotInEachStyleAndItsSumHistogram()
+        {
+            using (SampleMaps s = WithPhases())
+            using (Bitmap sc = new Bitmap(500, 500, PixelFormat.Format32bppArgb))
+            using (Bitmap hist = new Bitmap(300, 100, PixelFormat.Format32bppArgb))
+            {
+                Assert.True(s.List.DrawThreeAxisImages(0, sc, hist, null));
+                Assert.True(Pixels.Count(sc, Rectangle.FromLTRB(60, 60, 440, 390), Pixels.Is(Color.Black)) > 10);
+                Assert.True(Pixels.Count(hist, Pixels.Is(Color.Black)) > 0);
+                double[] sums = Enumerable.Range(0, SampleMaps.W * SampleMaps.H).Select(i => Sum(i % SampleMaps.W, i / SampleMaps.W)).ToArray();
+                Assert.Equal(sums.Min(), s.Map.MinSumIntensity);
+                Assert.Equal(sums.Max(), s.Map.MaxSumIntensity);
+
+                s.List.DispSettingsProp.PlotStyle = PHPlotStyle.ColorComposition;
+                s.List.DrawThreeAxisImages(0, sc, hist, null);
+                Assert.True(Pixels.Count(sc, Pixels.Is(Color.Red)) > 10);
+                Assert.True(Pixels.Count(sc, Pixels.Is(Color.Blue)) > 10);
+
+                s.List.DispSettingsProp.PlotStyle = PHPlotStyle.Histogram;
+                s.List.DrawThreeAxisImages(0, sc, hist, null);
+                Assert.True(Pixels.Count(sc, Pixels.IsLevelColour) > 10);
+                Assert.NotNull(s.Prop.GetColorLevel(s.Map.ThreeAxisAssigned));
+            }
+        }
+
+        [Fact]
+        public void ExportCountsEveryPixelInsideTheTriangle()
+        {
+            using (SampleMaps s = new SampleMaps())
+            using (Bitmap sc = new Bitmap(500, 500, PixelFormat.Format32bppArgb))
+            using (Bitmap hist = new Bitmap(300, 100, PixelFormat.Format32bppArgb))
+            {
+                ExportData export = new ExportData();
+                Assert.True(s.List.DrawThreeAxisImages(0, sc, hist, export));
+                Assert.Equal(401, export.Width);
+                Assert.Equal(347, export.Height);
+                Assert.Equal(SampleMaps.W * SampleMaps.H, export.Plots.Where(n => n > 0).Sum());
+                // Cells outside the triangle are marked -1: the top row holds only the apex.
+                Assert.Equal(-1, export.Plots[0]);
+                Assert.NotEqual(-1, export.Plots[200]);
+            }
+        }
+
+        [Fact]
+        public void SecondDrawOfTheSameElementsKeepsToTheSumRange()
+        {
+            using (SampleMaps s = new SampleMaps())
+            using (Bitmap sc = new Bitmap(500, 500, PixelFormat.Format32bppArgb))
+            using (Bitmap hist = new Bitmap(300, 100, PixelFormat.Format32bppArgb))
+            {
+                s.Map.RangeMin = 0;
+                s.Map.RangeMax = 170;
+                ExportData first = new ExportData();
+                s.List.DrawThreeAxisImages(0, sc, hist, first);
+                ExportData second = new ExportData();
+                s.List.DrawThreeAxisImages(0, sc, hist, second);
+                Assert.Equal(SampleMaps.W * SampleMaps.H, first.Plots.Where(n => n > 0).Sum());
+                Assert.Equal(SampleMaps.CountPixels((x, y) => Sum(x, y) <= 170), second.Plots.Where(n => n > 0).Sum());
+            }
+        }
+
+        [Fact]
+        public void CancelFromTheProgressEventStopsAtTheNextRow()
+        {
+            using (SampleMaps s = new SampleMaps())
+            using (Bitmap sc = new Bitmap(500, 500, PixelFormat.Format32bppArgb))
+            using (Bitmap hist = new Bitmap(300, 100, PixelFormat.Format32bppArgb))
+            {
+                List<int> progress = new List<int>();
+                s.List.ThreeAxisReportProgress += (o, e) => { progress.Add(e.Percent); s.List.CancelThreeAxisImages(); };
+                ExportData export = new ExportData();
+                s.List.DrawThreeAxisImages(0, sc, hist, export);
+                Assert.Equal(new[] { 3 }, progress);
+                // The row after the event is still drawn; the check before the next one stops.
+                Assert.Equal(2 * SampleMaps.W, export.Plots.Where(n => n > 0).Sum());
+            }
+        }
+
+        [Fact]
+        public void PartialLinesAndMissingImages()
+        {
+            using (SampleMaps s = new SampleMaps())
+            using (Bitmap sc = new Bitmap(500, 500, PixelFormat.Format32bppArgb))
+            using (Bitmap hist = new Bitmap(300, 100, PixelFormat.Format32bppArgb))
+            {
+                s.Prop.LineMap.ThreeAxisScale = s.Map.ThreeAxisScale;
+                PartialLineProp line = new PartialLineProp();
+                line.StartPoint = new Point(5, 0);
+                line.EndPoint = new Point(5, 29);
+                line.LineWidth = 3;
+                line.LineColor = Color.Magenta;
+                line.PlotStyle = LinePlotStyle.Point;
+                s.Prop.LineMap.PartialLines.Add(line);
+                Assert.True(s.List.DrawThreeAxisImagesPL(sc, hist));
+                Assert.True(Pixels.Count(sc, Pixels.Is(Color.Magenta)) > 5);
+
+                s.Map.ThreeAxisAssigned = new CombinationProp("Fe", "Si", "Cu");
+                Assert.False(s.List.DrawThreeAxisImages(0, sc, hist, null));
+                Assert.Equal(500 * 500, Pixels.Count(sc, Pixels.Is(s.List.DispSettingsProp.OutsideBGColor)));
+            }
+        }
+
+        static readonly Rectangle FeRichCluster = Rectangle.FromLTRB(250, 215, 280, 240);
+
+        [Fact]
+        public void FullResolutionTernaryPlotInEachStyle()
+        {
+            using (SampleMaps s = WithPhases())
+            {
+                using (Bitmap scatter = s.List.DrawThreeAxisImageDT(0))
+                {
+                    Assert.Equal(new Size(702, 610), scatter.Size);
+                    // The Fe-rich half (Fe 0.63, Si 0.06 of the sum) plots near (264, 229).
+                    Assert.True(Pixels.Count(scatter, FeRichCluster, Pixels.Is(Color.Black)) > 5);
+                }
+                s.List.DispSettingsProp.PlotStyle = PHPlotStyle.LevelSlice;
+                using (Bitmap levels = s.List.DrawThreeAxisImageDT(0))
+                {
+                    Assert.True(Pixels.Count(levels, FeRichCluster, Pixels.IsLevelColour) > 5);
+                }
+                s.List.DispSettingsProp.PlotStyle = PHPlotStyle.Scatter_and_LevelSlice;
+                using (Bitmap phases = s.List.DrawThreeAxisImageDT(0))
+                {
+                    Assert.True(Pixels.Count(phases, FeRichCluster, Pixels.Is(Color.Red)) > 5);
+                    Assert.True(Pixels.Count(phases, Pixels.Is(Color.Blue)) > 10);
+                }
+            }
+        }
+
+        [Fact]
+        public void MiniatureShowsTheElementMapOfTheAxis()
+        {
+            using (SampleMaps s = new SampleMaps())
+            using (Bitmap fe = (Bitmap)s.List.MakeThreeAxisMiniatureImage(new Rectangle(0, 0, 80, 60), s.Map, 0))
+            using (Bitmap si = (Bitmap)s.List.MakeThreeAxisMiniatureImage(new Rectangle(0, 0, 80, 60), s.Map, 1))
+            {
+                Assert.Equal(new Size(80, 60), fe.Size);
+                Assert.True(fe.GetPixel(20, 40).R > 200 && fe.GetPixel(60, 40).R < 50);
+                Assert.True(si.GetPixel(20, 40).R < 50 && si.GetPixel(60, 40).R > 200);
+            }
+        }
+    }
+}
