@@ -27,7 +27,7 @@ namespace PhaseAnalysis.Tests
         public static double OCounts(int x, int y) { return x < 20 ? 50 + y % 4 : 60 + x % 6; }
         public static double FeConc(int x, int y) { return x < 20 ? 70 + x % 3 : 5 + y % 2; }
         public static double SiConc(int x, int y) { return x < 20 ? 2 + y % 2 : 45 + x % 3; }
-        public static double OConc(int x, int y) { return 100 - FeConc(x, y) - SiConc(x, y); }
+        public static double OConc(int x, int y) { return 99 - FeConc(x, y) - SiConc(x, y) + (x + y) % 3; }
 
         public readonly string Folder;
         public readonly DataPHListProp Prop = new DataPHListProp();
