@@ -51,7 +51,7 @@ namespace Calvetix.XB.Epma.Base
         /// <summary>
         /// 項目列挙型を取得します。
         /// </summary>
-        public Type ItemEnum { get; private set; }
+        internal Type ItemEnum { get; private set; }
 
         /// <summary>
         /// 保存データのバージョンを取得します。

@@ -15,20 +15,6 @@ namespace Calvetix.XB.Epma.Base
         private readonly ArrayList _items = new ArrayList();
 
         /// <summary>
-        /// インスタンスを初期化します。
-        /// </summary>
-        /// <param name="itemType">要素の型を指定します。</param>
-        protected PropsList(Type itemType)
-        {
-            this.ItemType = itemType;
-        }
-
-        /// <summary>
-        /// 要素の型を取得します。
-        /// </summary>
-        public Type ItemType { get; private set; }
-
-        /// <summary>
         /// 要素数を取得します。
         /// </summary>
         public int Count
@@ -125,14 +111,6 @@ namespace Calvetix.XB.Epma.Base
     /// <typeparam name="T">要素の型です。</typeparam>
     public class PropsList<T> : PropsList, IEnumerable<T>
     {
-        /// <summary>
-        /// インスタンスを初期化します。
-        /// </summary>
-        public PropsList()
-            : base(typeof(T))
-        {
-        }
-
         /// <summary>
         /// 指定位置の要素を取得します。
         /// </summary>
