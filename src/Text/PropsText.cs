@@ -10,7 +10,7 @@ namespace Calvetix.XB.Epma.Text
 {
     /// <summary>
     /// プロパティを XML のテキストとして保存し、読み込みます。
-    /// 各プロパティは型名の要素にバージョンを持ち、項目の値を項目名の要素に持ちます。
+    /// 各プロパティは型名の要素にバージョンを持ち、項目の値を項目名の要素（番号は id 属性）に持ちます。
     /// 入れ子のプロパティとリストの要素は、その中に順に書きます。
     /// </summary>
     internal static class PropsText
@@ -50,6 +50,7 @@ namespace Calvetix.XB.Epma.Text
             {
                 object value = props[item];
                 writer.WriteStartElement(item.ToString());
+                writer.WriteAttributeString("id", Convert.ToInt32(item).ToString(CultureInfo.InvariantCulture));
                 if (value is PropsList)
                 {
                     foreach (PropsBase entry in (IList)value)
@@ -78,13 +79,19 @@ namespace Calvetix.XB.Epma.Text
         {
             foreach (XmlNode node in element.ChildNodes)
             {
+                // Items are found by their number, which stays fixed for stored data; the element
+                // name is for the reader.
                 XmlElement child = node as XmlElement;
-                FieldInfo field = (child != null) ? props.ItemEnum.GetField(child.Name) : null;
+                if (child == null)
+                {
+                    continue;
+                }
+                Enum item = (Enum)Enum.ToObject(props.ItemEnum, int.Parse(child.GetAttribute("id"), CultureInfo.InvariantCulture));
+                FieldInfo field = props.ItemEnum.GetField(item.ToString());
                 if (field == null)
                 {
                     continue;
                 }
-                Enum item = (Enum)field.GetValue(null);
                 PropListAttribute listAttribute = (PropListAttribute)Attribute.GetCustomAttribute(field, typeof(PropListAttribute));
                 PropItemAttribute itemAttribute = (PropItemAttribute)Attribute.GetCustomAttribute(field, typeof(PropItemAttribute));
                 if (listAttribute != null)
