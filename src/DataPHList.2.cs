@@ -89,7 +89,7 @@ namespace Calvetix.XB.Epma.Data
             int areaCount = 0;
 
             Bitmap phaseImage = new Bitmap(listProp.PhaseMapWidth, listProp.PhaseMapHeight, PixelFormat.Format32bppArgb);
-            // The lock covers pathBounds only, so Scan0 is the box's top-left pixel and not (0,0).
+            // The data written covers pathBounds only, so Scan0 is the box's top-left pixel and not (0,0).
             BitmapData pImageLock = phaseImage.LockBits(new Rectangle(Point.Empty, phaseImage.Size), ImageLockMode.ReadWrite, phaseImage.PixelFormat);
             BitmapData pImageData = RegionOf(pImageLock, pathBounds);
 
@@ -529,7 +529,7 @@ namespace Calvetix.XB.Epma.Data
             GraphicsPath areaPath = GetAnalyzingAreaDT(listProp, phaseMap);
             Rectangle pathBounds = Rectangle.Ceiling(areaPath.GetBounds());
 
-            // mapImage is locked only over pathBounds. Pixels outside the box, and those skipped
+            // Only pathBounds of mapImage is written. Pixels outside the box, and those skipped
             // in PartialArea mode, keep their previous contents.
             BitmapData pImageLock = mapImage.LockBits(new Rectangle(Point.Empty, mapImage.Size),
                                     ImageLockMode.ReadWrite, mapImage.PixelFormat);
