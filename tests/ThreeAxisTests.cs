@@ -33,7 +33,8 @@ namespace PhaseAnalysis.Tests
             using (Bitmap hist = new Bitmap(300, 100, PixelFormat.Format32bppArgb))
             {
                 Assert.True(s.List.DrawThreeAxisImages(0, sc, hist, null));
-                Assert.True(Pixels.Count(sc, Rectangle.FromLTRB(60, 60, 440, 390), Pixels.Is(Color.Black)) > 10);
+                // The Fe-rich half (Fe 0.63, Si 0.06 of the sum) plots near (199, 180).
+                Assert.True(Pixels.Count(sc, Rectangle.FromLTRB(185, 165, 215, 195), Pixels.Is(Color.Black)) > 5);
                 Assert.True(Pixels.Count(hist, Pixels.Is(Color.Black)) > 0);
                 double[] sums = Enumerable.Range(0, SampleMaps.W * SampleMaps.H).Select(i => Sum(i % SampleMaps.W, i / SampleMaps.W)).ToArray();
                 Assert.Equal(sums.Min(), s.Map.MinSumIntensity);
