@@ -199,8 +199,8 @@ namespace Calvetix.XB.Epma.Data
                     else
                     {
                         // And: the first area is tested with Or so it paints and counts. Each
-                        // later area is then tested with And, and the first miss uncounts the
-                        // pixel and stops.
+                        // later area is then tested with And, and the first miss uncounts and
+                        // clears the pixel and stops.
                         if (UpdateAreaImage(k, j, pImageData, pathBounds, phase.AreaList[0], listProp, hasConcentration,
                                                                 aImageData[0], phaseColor, PhaseSelection.Or))
                         {
@@ -211,6 +211,7 @@ namespace Calvetix.XB.Epma.Data
                                                                     aImageData[i], phaseColor, lastAspect))
                                 {
                                     areaCount--;
+                                    SetPixel(pImageData, k - pathBounds.Left, j - pathBounds.Top, Color.Transparent);
                                     break; // for (int i ...)
                                 }
                             }

@@ -20,6 +20,17 @@ namespace Calvetix.XB.Epma.Data
         #region 2軸分布図画像の生成
         
         /// <summary>
+        /// Cancels the two-axis plot being drawn; the draw stops after the current row.
+        /// </summary>
+        public void CancelTwoAxisImages()
+        {
+            lock (this)
+            {
+                _twoAxisCancel = true;
+            }
+        }
+
+        /// <summary>
         /// 指定した元素マップの第一軸と第二軸の元素データから、2軸分布図の画像を作成します。
         /// </summary>
         /// <param name="mapNo">元素マップのインデックス</param>
@@ -130,7 +141,7 @@ namespace Calvetix.XB.Epma.Data
                     float gr2 = image2.GetDataAt(x, y, hasConc);
                     // Pixels whose value pair falls outside the view range add nothing to the plot
                     // or to either histogram.
-                    if (bounds.Contains(gr1, gr2))
+                    if (bounds.Left <= gr1 && gr1 <= bounds.Right && bounds.Top <= gr2 && gr2 <= bounds.Bottom)
                     {
                         int ix;
                         int iy;
@@ -596,7 +607,7 @@ namespace Calvetix.XB.Epma.Data
 
                     float gr1 = image1.GetDataAt(x, y, hasConc);
                     float gr2 = image2.GetDataAt(x, y, hasConc);
-                    if (bounds.Contains(gr1, gr2))
+                    if (bounds.Left <= gr1 && gr1 <= bounds.Right && bounds.Top <= gr2 && gr2 <= bounds.Bottom)
                     {
                         int ix;
                         int iy;

@@ -546,7 +546,7 @@ namespace Calvetix.XB.Epma.Data
                     // exists and there is at least one identification entry.
                     if (_dispSettingsProp.Identify && prop.HasConcentration && prop.IdentificationList.Count > 0)
                     {
-                        DrawHistogramCompounds(graph, rect, true, ma.Element, ma.MaxScale, ma.MinScale);
+                        DrawHistogramCompounds(graph, rect, true, ma.Element, max, min);
                     }
                 }
             }

@@ -104,20 +104,12 @@ namespace PhaseAnalysis.Tests
             using (Bitmap ternary = new Bitmap(500, 500, PixelFormat.Format32bppArgb))
             using (Bitmap sum = new Bitmap(300, 100, PixelFormat.Format32bppArgb))
             {
-                IdentificationProp id = new IdentificationProp();
-                id.Unit = ElementUnit.Concentration;
-                id.MarkShape = MarkShape.Square;
-                id.MarkColor = Color.Magenta;
-                foreach (ElementProp e in MapFileUtilityTests.Composition(Element.Fe, 40, Element.Si, 20))
-                {
-                    id.Elements.Add(e);
-                }
+                PropsList<ElementProp> elements = MapFileUtilityTests.Composition(Element.Fe, 40, Element.Si, 20);
                 ElementProp oxygen = new ElementProp();
                 oxygen.Element = Element.O;
                 oxygen.Value = 40;
-                id.Elements.Add(oxygen);
-                s.Prop.IdentificationList.Add(id);
-                s.Prop.PrepareIdentificationConcList(id);
+                elements.Add(oxygen);
+                AddSquareMark(s, elements);
 
                 s.List.DrawHistogramImage("Fe", histogram, true);
                 s.List.DrawTwoAxisImages(0, sc, hh, vh, null);
@@ -131,6 +123,17 @@ namespace PhaseAnalysis.Tests
                 s.List.DrawHistogramImage("Fe", histogram, true);
                 Assert.Equal(0, Pixels.Count(histogram, Pixels.Is(Color.Magenta)));
             }
+        }
+
+        /// <summary>Adds a magenta square identification entry in wt% and prepares its concentrations.</summary>
+        internal static IdentificationProp AddSquareMark(SampleMaps s, PropsList<ElementProp> elements)
+        {
+            IdentificationProp id = Identification(Color.Magenta, elements);
+            id.Unit = ElementUnit.Concentration;
+            id.MarkShape = MarkShape.Square;
+            s.Prop.IdentificationList.Add(id);
+            s.Prop.PrepareIdentificationConcList(id);
+            return id;
         }
 
         static IdentificationProp Identification(Color color, PropsList<ElementProp> elements)

@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Linq;
+using Calvetix.XB.Epma.Data.PHProps;
+using Calvetix.XB.Epma.Types;
 using Xunit;
 
 namespace PhaseAnalysis.Tests
@@ -26,6 +29,24 @@ namespace PhaseAnalysis.Tests
                     Assert.True(s.List.DrawHistogramImage("O", plain, true));
                     Assert.Equal(0, Pixels.Count(plain, Rectangle.FromLTRB(plot.Right + 2, 0, 300, 20), c => c.R > 150 && c.G < 100));
                 }
+            }
+        }
+
+        [Fact]
+        public void IdentificationMarksFollowTheHistogramScale()
+        {
+            using (SampleMaps s = new SampleMaps(concentration: true))
+            using (Bitmap image = new Bitmap(300, 200, PixelFormat.Format32bppArgb))
+            {
+                IdentificationProp id = ConcentrationTests.AddSquareMark(s, MapFileUtilityTests.Composition(Element.Fe, 40, Element.Si, 60));
+                HistogramScale zoom = new HistogramScale();
+                zoom.MinIntensity = 30;
+                zoom.MaxIntensity = 60;
+                s.Prop.SetHistogramScale("Fe", zoom);
+
+                Assert.True(s.List.DrawHistogramImage("Fe", image, true));
+                int markLeft = Enumerable.Range(0, image.Width).First(x => Pixels.Count(image, new Rectangle(x, 0, 1, image.Height), Pixels.Is(Color.Magenta)) > 0);
+                Assert.InRange(markLeft - s.List.PointToHistogramScreen((float)id.ConcList[Element.Fe], "Fe", image), -1, 1);
             }
         }
 

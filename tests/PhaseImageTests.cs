@@ -45,9 +45,13 @@ namespace PhaseAnalysis.Tests
                 PhaseProp and = s.AddPhase("and", Color.Blue, PhaseSelection.And);
                 SampleMaps.AddHistogramArea(and, "Fe", 80, 200);
                 SampleMaps.AddTwoAxisArea(and, 0, 12, 200, 50);
+                PhaseProp andHistograms = s.AddPhase("and histograms", Color.Green, PhaseSelection.And);
+                SampleMaps.AddHistogramArea(andHistograms, "Fe", 80, 200);
+                SampleMaps.AddHistogramArea(andHistograms, "Si", 12, 200);
 
                 s.List.UpdatePhaseImage(0, or);
                 s.List.UpdatePhaseImage(0, and);
+                s.List.UpdatePhaseImage(0, andHistograms);
 
                 float total = SampleMaps.W * SampleMaps.H;
                 int orCount = SampleMaps.CountPixels((x, y) => SampleMaps.FeCounts(x, y) >= 80
@@ -55,6 +59,9 @@ namespace PhaseAnalysis.Tests
                 int andCount = SampleMaps.CountPixels((x, y) => SampleMaps.FeCounts(x, y) >= 80 && SampleMaps.SiCounts(x, y) >= 12);
                 Assert.Equal(orCount / total * 100, or.AreaRatio, 3);
                 Assert.Equal(andCount / total * 100, and.AreaRatio, 3);
+                // A pixel that a later histogram area misses is cleared as well as uncounted.
+                Assert.Equal(andCount / total * 100, andHistograms.AreaRatio, 3);
+                Assert.Equal(andCount, Pixels.Count(andHistograms.PhaseImage, c => c.A != 0));
                 Assert.True(andCount < 600 && 600 < orCount);
             }
         }

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
@@ -62,14 +64,37 @@ namespace PhaseAnalysis.Tests
                 ExportData export = new ExportData();
                 Assert.True(s.List.DrawTwoAxisImages(0, sc, hh, vh, export));
 
-                // The view is Fe 10..106 by Si 10..108, one cell a count; the maxima lie on the
-                // open edge.
+                // The view is Fe 10..106 by Si 10..108, one cell a count; the maxima are inside
+                // and fall into the last column and row.
                 Assert.Equal(96, export.Width);
                 Assert.Equal(98, export.Height);
-                int inView = SampleMaps.CountPixels((x, y) => SampleMaps.FeCounts(x, y) < 106 && SampleMaps.SiCounts(x, y) < 108);
-                Assert.Equal(inView, export.Plots.Sum());
+                Assert.Equal(SampleMaps.W * SampleMaps.H, export.Plots.Sum());
+                Assert.True(export.Plots[95] > 0 && export.Plots[96 * 97] > 0);
                 // Fe 100, Si 10 (x = 0, y = 0) falls into cell (90, 0).
                 Assert.True(export.Plots[90] > 0);
+            }
+        }
+
+        [Fact]
+        public void CancelStopsThePlotAfterTheRowInProgress()
+        {
+            using (SampleMaps s = new SampleMaps())
+            using (Bitmap sc = Argb(300, 300))
+            using (Bitmap hh = Argb(300, 80))
+            using (Bitmap vh = Argb(80, 300))
+            {
+                List<int> progress = new List<int>();
+                EventHandler<ReportProgressEventArgs> cancel = (o, e) => { progress.Add(e.Percent); s.List.CancelTwoAxisImages(); };
+                s.List.TwoAxisReportProgress += cancel;
+                ExportData export = new ExportData();
+                Assert.True(s.List.DrawTwoAxisImages(0, sc, hh, vh, export));
+                // The flag is read at the end of the next row, before its progress event.
+                Assert.Equal(new[] { 3 }, progress);
+                Assert.Equal(2 * SampleMaps.W, export.Plots.Sum());
+
+                s.List.TwoAxisReportProgress -= cancel;
+                s.List.DrawTwoAxisImages(0, sc, hh, vh, export);
+                Assert.Equal(SampleMaps.W * SampleMaps.H, export.Plots.Sum());
             }
         }
 
