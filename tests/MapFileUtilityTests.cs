@@ -87,9 +87,13 @@ namespace PhaseAnalysis.Tests
                 DataMAUtility.GetBGImageDetail(colour, out image, out name, new Size(15, 10));
                 Assert.Equal(Resources.PropDataOmImage, name);
 
-                DataMAUtility.GetBGImageDetail(Path.Combine(s.Folder, "notes.txt"), out image, out name, new Size(15, 10));
-                Assert.Null(image);
-                Assert.Equal(string.Empty, name);
+                // Neither check passes for another extension, nor for a file that does not exist.
+                foreach (string other in new[] { "notes.txt", "missing.emap", "missing.png" })
+                {
+                    DataMAUtility.GetBGImageDetail(Path.Combine(s.Folder, other), out image, out name, new Size(15, 10));
+                    Assert.Null(image);
+                    Assert.Equal(string.Empty, name);
+                }
             }
         }
 

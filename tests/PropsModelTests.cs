@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using Calvetix.XB.Epma.Base;
+using Calvetix.XB.Epma.Data;
 using Calvetix.XB.Epma.Data.PHProps;
 using Xunit;
 
@@ -94,6 +95,8 @@ namespace PhaseAnalysis.Tests
                 Assert.Same(s.Prop.MAImages[0].DataMA, copy.MAImages[0].DataMA);
                 Assert.Equal(s.Map.TwoAxisScale, copy.PhaseMapList[0].TwoAxisScale);
                 Assert.Equal(s.Prop.PhaseMapWidth, copy.PhaseMapWidth);
+                new DataPHList(copy).MakeAllPhaseImage(0);
+                Assert.Equal(phase.AreaRatio, copied.AreaRatio, 3);
 
                 copied.AreaList[0].Elements.Name1 = "Si";
                 copy.PhaseMapList[0].PhaseList[0].Name = "changed";
@@ -139,10 +142,13 @@ namespace PhaseAnalysis.Tests
 
             prop.UndoIndex = 4;
             PhaseProp phase = new PhaseProp();
-            prop.AddToUndoList(phase, null, map, 0, Calvetix.XB.Epma.Data.PHProps.Action.Add);
+            map.PhaseList.Add(phase);
+            map.PhaseList.Remove(phase);
+            prop.AddToUndoList(phase, null, map.PhaseList, 0, Calvetix.XB.Epma.Data.PHProps.Action.Remove);
             Assert.Equal(5, prop.UndoList.Count);
             Assert.Equal(UndoType.Phase, prop.UndoList[4].Type);
-            Assert.IsType<UndoPhaseItem>(prop.UndoList[4].Data);
+            ((UndoPhaseItem)prop.UndoList[4].Data).AddPhasePropTo((PropsList)prop.UndoList[4].Props);
+            Assert.Same(phase, map.PhaseList[0]);
 
             PropsList<PartialAreaProp> areas = new PropsList<PartialAreaProp>();
             areas.Add(new PartialAreaProp());

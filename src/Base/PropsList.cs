@@ -7,7 +7,7 @@ namespace Calvetix.XB.Epma.Base
     /// <summary>
     /// プロパティのリストです。
     /// </summary>
-    public class PropsList : IList
+    public class PropsList : IList, IProps
     {
         /// <summary>
         /// リストの要素です。

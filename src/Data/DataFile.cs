@@ -76,11 +76,12 @@ namespace Calvetix.XB.Epma.Data
 
         #region メソッド
         /// <summary>
-        /// 分析装置のマップファイルかどうかを拡張子で判定します。
+        /// 存在する分析装置のマップファイルかどうかを拡張子で判定します。
         /// </summary>
         public static bool IsAnalyezerFile(string path)
         {
-            return string.Equals(Path.GetExtension(path), MapFileExtension, StringComparison.OrdinalIgnoreCase);
+            return string.Equals(Path.GetExtension(path), MapFileExtension, StringComparison.OrdinalIgnoreCase)
+                && FileMan.FileExists(FileLocation.FilePath, FileType.Normal, path);
         }
 
         /// <summary>
@@ -105,7 +106,7 @@ namespace Calvetix.XB.Epma.Data
             {
                 this.DataListProp = File.Exists(this._path) ? PropsText.Read<DataPHListProp>(this._path) : new DataPHListProp();
             }
-            else if (IsAnalyezerFile(this._path) && File.Exists(this._path))
+            else if (IsAnalyezerFile(this._path))
             {
                 MapFileReader.Read(this, this._path);
             }

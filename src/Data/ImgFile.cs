@@ -53,12 +53,13 @@ namespace Calvetix.XB.Epma.Data
         public FileProps Props { get; private set; }
 
         /// <summary>
-        /// 画像ファイルかどうかを拡張子で判定します。
+        /// 存在する画像ファイルかどうかを拡張子で判定します。
         /// </summary>
         public static bool IsImgFile(string path)
         {
             string extension = Path.GetExtension(path);
-            return Array.Exists(_extensions, e => string.Equals(e, extension, StringComparison.OrdinalIgnoreCase));
+            return Array.Exists(_extensions, e => string.Equals(e, extension, StringComparison.OrdinalIgnoreCase))
+                && FileMan.FileExists(FileLocation.FilePath, FileType.Normal, path);
         }
 
         /// <summary>

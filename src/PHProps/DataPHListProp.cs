@@ -984,6 +984,7 @@ namespace Calvetix.XB.Epma.Data.PHProps
                     MemoryStream ms = src_map.PhaseList[j].StorePhaseImage();
                     if (ms != null)
                     {
+                        ms.Position = 0;
                         dst_map.PhaseList[j].RestorePhaseImage(ms);
                     }
                 }

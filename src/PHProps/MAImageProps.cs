@@ -341,7 +341,7 @@ namespace Calvetix.XB.Epma.Data.PHProps
         /// <param name="destProp">コピー先のプロパティインスタンスを指定します。</param>
         internal void CopyMAImagePropProperties(MAImageProp destProp)
         {
-            // StepC, MinScale, MaxScale, AtomicWeight and _compRate are not copied here.
+            // StepC, MinScale, MaxScale and AtomicWeight are not copied here.
             destProp.MaxIntensity = this.MaxIntensity;
             destProp.MinIntensity = this.MinIntensity;
             destProp.RawMax = this.RawMax;
@@ -352,6 +352,7 @@ namespace Calvetix.XB.Epma.Data.PHProps
             // The data array, DataMA and ConcList are shared with the destination as references,
             // not copied. Changes through either instance are seen by both.
             destProp.ConcList = this.ConcList;
+            destProp._compRate = this._compRate;
         }
 
         /// <summary>
