@@ -134,7 +134,10 @@ namespace Calvetix.XB.Epma.Data
                     if (w * h * 3 < 100000000)
                     {
                         areaImage[i] = new Bitmap(w, h, PixelFormat.Format24bppRgb);
-                        Graphics.FromImage(areaImage[i]).FillPath(Brushes.White, path);
+                        using (Graphics g = Graphics.FromImage(areaImage[i]))
+                        {
+                            g.FillPath(Brushes.White, path);
+                        }
                     }
                     else
                     {
@@ -161,7 +164,10 @@ namespace Calvetix.XB.Epma.Data
                     path.AddPolygon(points);
                     phaseMap.ThreeAxisScale = threeAxis;
                     areaImage[i] = new Bitmap(300, 300, PixelFormat.Format24bppRgb);
-                    Graphics.FromImage(areaImage[i]).FillPath(Brushes.White, path);
+                    using (Graphics g = Graphics.FromImage(areaImage[i]))
+                    {
+                        g.FillPath(Brushes.White, path);
+                    }
                 }
                 aImageData[i] = areaImage[i].LockBits(
                             new Rectangle(0, 0, areaImage[i].Width, areaImage[i].Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
@@ -170,7 +176,10 @@ namespace Calvetix.XB.Epma.Data
             Bitmap visibleImage = new Bitmap(listProp.PhaseMapWidth, listProp.PhaseMapHeight, PixelFormat.Format24bppRgb);
             // White marks pixels inside the analysis area. PixelIsVisible reads this mask in
             // PartialArea mode.
-            Graphics.FromImage(visibleImage).FillPath(Brushes.White, areaPath);
+            using (Graphics g = Graphics.FromImage(visibleImage))
+            {
+                g.FillPath(Brushes.White, areaPath);
+            }
             BitmapData vImageData = visibleImage.LockBits(new Rectangle(new Point(0, 0), visibleImage.Size),
                                                 ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
 
@@ -246,8 +255,11 @@ namespace Calvetix.XB.Epma.Data
                     // it again.
                     aImageData[i] = null; // Disposeで開放されるとエラー発生するので、Disposeを見送って此処で開放。
                 }
+                areaImage[i].Dispose();
             }
             visibleImage.UnlockBits(vImageData);
+            visibleImage.Dispose();
+            areaPath.Dispose();
 
             phase.PhaseImage = phaseImage;
             // The ratio is over the whole map, not the analysis area. For example, 500 matched
@@ -582,7 +594,10 @@ namespace Calvetix.XB.Epma.Data
                         {
                             if (path != null)
                             {
-                                Graphics.FromImage(areaImageDT).FillPath(Brushes.White, path);
+                                using (Graphics g = Graphics.FromImage(areaImageDT))
+                                {
+                                    g.FillPath(Brushes.White, path);
+                                }
                             }
 
                             BitmapData aImageData24bpp = areaImageDT.LockBits(
@@ -613,7 +628,10 @@ namespace Calvetix.XB.Epma.Data
             BitmapData vImageData;
             using (Bitmap visibleDT = new Bitmap(listProp.MAImageWidth, listProp.MAImageHeight, PixelFormat.Format24bppRgb))
             {
-                Graphics.FromImage(visibleDT).FillPath(Brushes.White, areaPath);
+                using (Graphics g = Graphics.FromImage(visibleDT))
+                {
+                    g.FillPath(Brushes.White, areaPath);
+                }
                 BitmapData vImageData24bpp = visibleDT.LockBits(new Rectangle(new Point(0, 0), visibleDT.Size),
                                                 ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
 
@@ -659,8 +677,9 @@ namespace Calvetix.XB.Epma.Data
                         }
                         else
                         {
-                            // Under And, a phase with an empty area list counts as matching.
-                            plotted = true;
+                            // Under And, a phase with an empty area list matches no pixel, as it
+                            // gets no phase image in UpdatePhaseImage.
+                            plotted = 0 < phase.AreaList.Count;
                             for (int j2 = 0; j2 < phase.AreaList.Count; j2++)
                             {
                                 PhaseAreaProp area = phase.AreaList[j2];
@@ -702,9 +721,12 @@ namespace Calvetix.XB.Epma.Data
                         areaImage[i][j].UnlockBits(aImageData[i][j]);
                         aImageData[i][j] = null; // Disposeで開放されるとエラー発生するので、Disposeを見送って此処で開放。
                     }
+                    areaImage[i][j].Dispose();
                 }
             }
             visibleImage.UnlockBits(vImageData);
+            visibleImage.Dispose();
+            areaPath.Dispose();
         }
 
         private bool IsPlotArea(int x, int y, PhaseAreaProp area, BitmapData areaData,

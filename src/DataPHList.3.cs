@@ -115,7 +115,10 @@ namespace Calvetix.XB.Epma.Data
             // Mask of the analysed area at phase-map size; white pixels mark those inside the area
             // for the partial-area test below.
             Bitmap tempImage = new Bitmap(dataPHProp.PhaseMapWidth, dataPHProp.PhaseMapHeight, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-            Graphics.FromImage(tempImage).FillPath(Brushes.White, analyzingArea);
+            using (Graphics g = Graphics.FromImage(tempImage))
+            {
+                g.FillPath(Brushes.White, analyzingArea);
+            }
             BitmapData tempData =
                 tempImage.LockBits(new Rectangle(new Point(0, 0), tempImage.Size), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
 
@@ -226,6 +229,7 @@ namespace Calvetix.XB.Epma.Data
 
             scatter.UnlockBits(scatterData);
             tempImage.UnlockBits(tempData);
+            tempImage.Dispose();
 
             if (bExportGraph)
             {
@@ -336,7 +340,7 @@ namespace Calvetix.XB.Epma.Data
                             {
                                 pixelColor = lineColors[nPixelLevel];
                             }
-                            else if (lineMaxCnt <= nPixelLevel)
+                            else if (lineMaxCnt - lineMinCnt <= nPixelLevel)
                             {
                                 pixelColor = lineColors[lineMaxCnt - lineMinCnt];
                             }
@@ -387,7 +391,7 @@ namespace Calvetix.XB.Epma.Data
             // every sum maps to an index within the array. Example: sums from 100 to 600 over 251
             // columns give scale 2 and bins of 2.
             float scale = (float)((maxSumIntensity - minSumIntensity) / (histogramRect.Width - 1));
-            int binsSize = (int)Math.Ceiling((double)scale);
+            int binsSize = Math.Max(1, (int)Math.Ceiling((double)scale));
 
             int[] yaxis = new int[histogramRect.Width];
             foreach (double pow in powList)

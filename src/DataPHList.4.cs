@@ -439,7 +439,10 @@ namespace Calvetix.XB.Epma.Data
             {
                 // The analysis region is filled white so that the 1-bpp conversion below marks the
                 // pixels inside it as visible.
-                Graphics.FromImage(compositeBitmap).FillPath(Brushes.White, region);
+                using(Graphics graphics = Graphics.FromImage(compositeBitmap))
+                {
+                    graphics.FillPath(Brushes.White, region);
+                }
 
                 var data = compositeBitmap.LockBits(
                     new Rectangle(0, 0, compositeBitmap.Width, compositeBitmap.Height),
@@ -555,6 +558,7 @@ namespace Calvetix.XB.Epma.Data
 
             // マスク画像のlock解除
             maskBitmap.UnlockBits(data2);
+            maskBitmap.Dispose();
 
             // Colouring by hit count needs the final counts, so it runs only after every point has
             // been binned.
@@ -637,6 +641,10 @@ namespace Calvetix.XB.Epma.Data
             // plotted points.
             DrawThreeAxisGraphAreaDT(canvas, vertexes);
 
+            if(backGround != null)
+            {
+                backGround.Dispose();
+            }
             return canvas;
         }
 

@@ -97,6 +97,9 @@ namespace Calvetix.XB.Epma.Data
                     outSize.Height = Math.Min(scImage.Height, (int)Math.Ceiling(bounds.Height));
                 }
             }
+            // At least 2 cells each way, so a range of one unit or less still has a cell step.
+            outSize.Width = Math.Max(2, outSize.Width);
+            outSize.Height = Math.Max(2, outSize.Height);
 
             Bitmap scTemp = new Bitmap(outSize.Width, outSize.Height, PixelFormat.Format32bppArgb);
             Bitmap heTemp = new Bitmap(outSize.Width, hhImage.Height, PixelFormat.Format32bppArgb);
@@ -108,9 +111,10 @@ namespace Calvetix.XB.Epma.Data
 
             // Data units per output pixel. The divisor is Width - 1 so that a value at the far
             // edge maps to the last column. Example: bounds width 1000 and 200 columns give about
-            // 5.03, and a value of 995 lands in column 197.
-            double cr1 = bounds.Width / (scBounds.Width - 1);
-            double cr2 = bounds.Height / (scBounds.Height - 1);
+            // 5.03, and a value of 995 lands in column 197. A range of no width is taken as one
+            // unit, so its values all land in the first column.
+            double cr1 = (0 < bounds.Width ? bounds.Width : 1) / (scBounds.Width - 1);
+            double cr2 = (0 < bounds.Height ? bounds.Height : 1) / (scBounds.Height - 1);
             // Histogram bin width in whole data steps, rounded up so one bin never spans less than
             // one output pixel. The bin index is computed at line 155, and the bins are spread
             // back over columns at line 346.
@@ -126,7 +130,10 @@ namespace Calvetix.XB.Epma.Data
             Bitmap inPath = new Bitmap(phdp.PhaseMapWidth, phdp.PhaseMapHeight, PixelFormat.Format24bppRgb);
             // White marks the pixels inside the analysis path. PixelIsVisible reads this mask when
             // only part of the area is analysed.
-            Graphics.FromImage(inPath).FillPath(Brushes.White, path);
+            using (Graphics g = Graphics.FromImage(inPath))
+            {
+                g.FillPath(Brushes.White, path);
+            }
             BitmapData inData = inPath.LockBits(new Rectangle(new Point(0, 0), inPath.Size), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
             for (int y = 0; y < image1.DataSize.Height; y++)
             {
@@ -213,6 +220,7 @@ namespace Calvetix.XB.Epma.Data
                 }
             }
             inPath.UnlockBits(inData);
+            inPath.Dispose();
 
             // Phase Map Image表示でデータをクリアしたものは表示の都合上、
             // Plots.Count > LevelList.Max()となっている可能性もある
@@ -303,6 +311,9 @@ namespace Calvetix.XB.Epma.Data
                 export.Plots = plots;
                 export.Width = scBounds.Width;
                 export.Height = scBounds.Height;
+                scTemp.Dispose();
+                heTemp.Dispose();
+                veTemp.Dispose();
                 return true;
             }
 
@@ -570,8 +581,9 @@ namespace Calvetix.XB.Epma.Data
             RectangleF bounds = GetTwoAxisViewBounds(linemap);
             // One pixel per intensity unit, rounded up, limited to the target bitmap.
             Size plotSize = new Size(scImage.Width, scImage.Height);
-            plotSize.Width = Math.Min(plotSize.Width, (int)Math.Ceiling(bounds.Width));
-            plotSize.Height = Math.Min(plotSize.Height, (int)Math.Ceiling(bounds.Height));
+            // At least one pixel, for a range of no width.
+            plotSize.Width = Math.Min(plotSize.Width, Math.Max(1, (int)Math.Ceiling(bounds.Width)));
+            plotSize.Height = Math.Min(plotSize.Height, Math.Max(1, (int)Math.Ceiling(bounds.Height)));
 
             Bitmap scTemp = new Bitmap(plotSize.Width, plotSize.Height, PixelFormat.Format32bppArgb);
 
@@ -584,9 +596,9 @@ namespace Calvetix.XB.Epma.Data
             bool hasConc = dataPHProp.HasConcentration;
             Rectangle scBounds = new Rectangle(0, 0, plotSize.Width, plotSize.Height);
             // Unlike the area method, these factors are pixels per data unit, and positions are
-            // rounded to the nearest pixel.
-            double cr1 = (scBounds.Width - 1) / bounds.Width;
-            double cr2 = (scBounds.Height - 1) / bounds.Height;
+            // rounded to the nearest pixel. A range of no width is taken as one unit.
+            double cr1 = (scBounds.Width - 1) / (0 < bounds.Width ? bounds.Width : 1);
+            double cr2 = (scBounds.Height - 1) / (0 < bounds.Height ? bounds.Height : 1);
             BitmapData scData = scTemp.LockBits(scBounds, ImageLockMode.ReadWrite, scTemp.PixelFormat);
             for (int y = 0; y < image1.DataSize.Height; y++)
             {

@@ -388,19 +388,19 @@ namespace Calvetix.XB.Epma.Data
             Size plotRegtionImageSize = new Size();
             // The plot is never wider than the data range in whole units, so a range of 120 on a
             // 500-pixel image gives 120 columns, which are stretched to the plot rectangle later.
-            plotRegtionImageSize.Width = Math.Min(histogramImage.Width, (int)Math.Ceiling(max - min));
+            // It has at least 2 columns, so a range of one unit or less still has a column step.
+            plotRegtionImageSize.Width = Math.Max(2, Math.Min(histogramImage.Width, (int)Math.Ceiling(max - min)));
             plotRegtionImageSize.Height = histogramImage.Height;
             Bitmap plotRegtionImage = new Bitmap(plotRegtionImageSize.Width, plotRegtionImageSize.Height, PixelFormat.Format32bppArgb);
 
 
             // Width of one plot column in data units, e.g. min 0, max 1000, width 500 gives
-            // 1000/499 ≈ 2.004. Width comes from histogramImage and max-min; a width of 1 makes
-            // this divide by zero and gives an infinite interval.
+            // 1000/499 ≈ 2.004. Width comes from histogramImage and max-min.
             float interval = (float)((max - min) / (plotRegtionImageSize.Width - 1));
             // Bins are counted with the rounded-up step so each bin spans a whole number of data
             // units; with interval 2.004 the step is 3, and only the first third of the
-            // distribution array receives counts.
-            int intervalCeiling = (int)Math.Ceiling(interval);
+            // distribution array receives counts. The step is at least 1, also when min equals max.
+            int intervalCeiling = Math.Max(1, (int)Math.Ceiling(interval));
 
             int[] distribution = new int[plotRegtionImageSize.Width];
 
@@ -444,9 +444,8 @@ namespace Calvetix.XB.Epma.Data
                 maxCount = Math.Max(c, maxCount);
             }
             // Adds 10% headroom so the tallest bar stops short of the top edge. If every bin is
-            // empty, maxCount stays 0, count/maxCount is NaN, and the bar height becomes
-            // undefined.
-            maxCount = (int)(maxCount * 1.1);
+            // empty, maxCount is 1, so every bar has height 0.
+            maxCount = Math.Max(1, (int)(maxCount * 1.1));
             Pen pen = new Pen(_dispSettingsProp.ForeColor);
             using (Graphics graph = Graphics.FromImage(plotRegtionImage))
             {
@@ -669,12 +668,16 @@ namespace Calvetix.XB.Epma.Data
         }
 
         /// <summary>
-        /// The max/min arguments come in that order, the reverse of the usual (min, max). Delta is
-        /// zero when they are equal, which sends the marks to infinite positions.
+        /// The max/min arguments come in that order, the reverse of the usual (min, max). When they
+        /// are equal the range has no positions, and no mark is drawn.
         /// </summary>
         void DrawHistogramCompounds(Graphics g, Rectangle rect, bool hor, Element element, double max, double min)
         {
             double delta = (max - min);
+            if (delta == 0)
+            {
+                return;
+            }
 
             foreach (IdentificationProp ip in (DataListProp as DataPHListProp).IdentificationList)
             {
@@ -702,6 +705,7 @@ namespace Calvetix.XB.Epma.Data
                     pt.Y = rect.Y + (int)((rect.Height / delta) * (value - min));
                 }
                 g.DrawImage(img, pt);
+                img.Dispose();
             }
         }
 

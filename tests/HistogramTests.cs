@@ -47,6 +47,35 @@ namespace PhaseAnalysis.Tests
                 Assert.True(s.List.DrawHistogramImage("Fe", image, true));
                 int markLeft = Enumerable.Range(0, image.Width).First(x => Pixels.Count(image, new Rectangle(x, 0, 1, image.Height), Pixels.Is(Color.Magenta)) > 0);
                 Assert.InRange(markLeft - s.List.PointToHistogramScreen((float)id.ConcList[Element.Fe], "Fe", image), -1, 1);
+
+                // A scale of one value has no positions for marks.
+                zoom.MinIntensity = zoom.MaxIntensity = 70;
+                s.Prop.SetHistogramScale("Fe", zoom);
+                Assert.True(s.List.DrawHistogramImage("Fe", image, true));
+                Assert.Equal(0, Pixels.Count(image, Pixels.Is(Color.Magenta)));
+            }
+        }
+
+        [Fact]
+        public void ARangeOfOneValueOrWithoutDataStillDraws()
+        {
+            using (SampleMaps s = new SampleMaps())
+            using (Bitmap image = new Bitmap(300, 200, PixelFormat.Format32bppArgb))
+            {
+                Rectangle plot = s.List.GetHistogramPlotBounds(image);
+                HistogramScale scale = new HistogramScale();
+                scale.MinIntensity = scale.MaxIntensity = 104;
+                s.Prop.SetHistogramScale("Fe", scale);
+                Assert.True(s.List.DrawHistogramImage("Fe", image, false));
+                Assert.True(Pixels.Count(image, new Rectangle(plot.Left, plot.Top, plot.Width, 30), Pixels.Is(Color.Black)) > 0);
+
+                scale.MinIntensity = 200;
+                scale.MaxIntensity = 300;
+                s.Prop.SetHistogramScale("Fe", scale);
+                Assert.True(s.List.DrawHistogramImage("Fe", image, false));
+                // Every bin is empty: each column draws only the baseline of an empty bar.
+                Assert.Equal(0, Pixels.Count(image, new Rectangle(plot.Left, plot.Top, plot.Width, plot.Height - 1), Pixels.Is(Color.Black)));
+                Assert.Equal(plot.Width, Pixels.Count(image, new Rectangle(plot.Left, plot.Bottom - 1, plot.Width, 1), Pixels.Is(Color.Black)));
             }
         }
 

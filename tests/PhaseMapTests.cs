@@ -65,6 +65,8 @@ namespace PhaseAnalysis.Tests
             using (SampleMaps s = TwoPhases(out feRich, out siRich))
             using (Bitmap image = new Bitmap(SampleMaps.W, SampleMaps.H, PixelFormat.Format32bppArgb))
             {
+                // An And phase with no areas yet takes no pixel, though it is tried first.
+                s.AddPhase("no areas", Color.Green, PhaseSelection.And);
                 s.List.DrawPhaseMapImageDT(0, image);
                 Assert.Equal(Color.Red.ToArgb(), image.GetPixel(5, 5).ToArgb());
                 Assert.Equal(Color.Blue.ToArgb(), image.GetPixel(30, 25).ToArgb());

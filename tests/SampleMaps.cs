@@ -97,7 +97,7 @@ namespace PhaseAnalysis.Tests
             }
         }
 
-        void AddMap(string name, Element element, string channel, Func<int, int, double> counts, Func<int, int, double> conc)
+        public void AddMap(string name, Element element, string channel, Func<int, int, double> counts, Func<int, int, double> conc)
         {
             MAImageProp ma = new MAImageProp();
             ma.Name = name;

@@ -46,9 +46,34 @@ namespace PhaseAnalysis.Tests
                 Assert.True(Pixels.Count(sc, Pixels.Is(Color.Blue)) > 10);
 
                 s.List.DispSettingsProp.PlotStyle = PHPlotStyle.Histogram;
+                ExportData counts = new ExportData();
+                s.List.DrawThreeAxisImages(0, sc, hist, counts);
                 s.List.DrawThreeAxisImages(0, sc, hist, null);
                 Assert.True(Pixels.Count(sc, Pixels.IsLevelColour) > 10);
-                Assert.NotNull(s.Prop.GetColorLevel(s.Map.ThreeAxisAssigned));
+                ColorLevelProp level = s.Prop.GetColorLevel(s.Map.ThreeAxisAssigned);
+                Assert.Equal(counts.Plots.Max(), level.MaxPlot);
+                // The cell with the most hits takes the top colour.
+                Point[] bounds = s.List.GetThreeAxisPlotBounds(sc.Size);
+                int most = System.Array.IndexOf(counts.Plots, level.MaxPlot);
+                Color top = ColorLevelProp.Create(level.MinPlot, level.MaxPlot, 160, s.List.DispSettingsProp.InsideBGColor, s.List.DispSettingsProp.ColorLevelAdjust).ColorList[159].Color;
+                Assert.Equal(top.ToArgb(), sc.GetPixel(bounds[2].X + most % counts.Width, bounds[0].Y + most / counts.Width).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void SumHistogramOfEqualSumsIsOneBin()
+        {
+            using (SampleMaps s = new SampleMaps())
+            using (Bitmap sc = new Bitmap(500, 500, PixelFormat.Format32bppArgb))
+            using (Bitmap hist = new Bitmap(300, 100, PixelFormat.Format32bppArgb))
+            {
+                // A third map that makes every pixel's sum 300, as normalised data would.
+                s.AddMap("Rest", Element.Al, "WDS", (x, y) => 300 - SampleMaps.FeCounts(x, y) - SampleMaps.SiCounts(x, y), null);
+                s.Map.ThreeAxisAssigned = new CombinationProp("Fe", "Si", "Rest");
+                Assert.True(s.List.DrawThreeAxisImages(0, sc, hist, null));
+                Assert.Equal(300, s.Map.MinSumIntensity);
+                Assert.Equal(300, s.Map.MaxSumIntensity);
+                Assert.True(Pixels.Count(hist, Pixels.Is(Color.Black)) > 0);
             }
         }
 

@@ -128,6 +128,42 @@ namespace PhaseAnalysis.Tests
         }
 
         [Fact]
+        public void AxisRangesOfOneValueOrOneUnitStillPlot()
+        {
+            using (SampleMaps s = new SampleMaps())
+            using (Bitmap sc = Argb(300, 300))
+            using (Bitmap hh = Argb(300, 80))
+            using (Bitmap vh = Argb(80, 300))
+            {
+                // Fe 104 only, Si 10 to 11.
+                TwoAxisScale scale = new TwoAxisScale();
+                scale.XMinIntensity = scale.XMaxIntensity = 104;
+                scale.YMinIntensity = 10;
+                scale.YMaxIntensity = 11;
+                s.Map.TwoAxisScale = scale;
+                s.Prop.LineMap.TwoAxisScale = scale;
+                Rectangle plot = s.List.GetTwoAxisPlotBounds(sc);
+
+                Assert.True(s.List.DrawTwoAxisImages(0, sc, hh, vh, null));
+                Assert.True(Pixels.Count(sc, plot, Pixels.Is(Color.Black)) > 0);
+                ExportData export = new ExportData();
+                Assert.True(s.List.DrawTwoAxisImages(0, sc, hh, vh, export));
+                Assert.Equal(SampleMaps.CountPixels((x, y) => SampleMaps.FeCounts(x, y) == 104 && SampleMaps.SiCounts(x, y) <= 11), export.Plots.Sum());
+
+                // Row 15 holds Fe 104, Si 10 at x = 10.
+                PartialLineProp line = new PartialLineProp();
+                line.StartPoint = new Point(0, 15);
+                line.EndPoint = new Point(39, 15);
+                line.LineWidth = 1;
+                line.LineColor = Color.Magenta;
+                line.PlotStyle = LinePlotStyle.Point;
+                s.Prop.LineMap.PartialLines.Add(line);
+                Assert.True(s.List.DrawTwoAxisImagesPL(sc, hh, vh));
+                Assert.True(Pixels.Count(sc, plot, Pixels.Is(Color.Magenta)) > 0);
+            }
+        }
+
+        [Fact]
         public void MissingAxisImageFillsAllThreeImages()
         {
             using (SampleMaps s = new SampleMaps())
