@@ -95,6 +95,11 @@ namespace PhaseAnalysis.Tests
                 Assert.Same(s.Prop.MAImages[0].DataMA, copy.MAImages[0].DataMA);
                 Assert.Equal(s.Map.TwoAxisScale, copy.PhaseMapList[0].TwoAxisScale);
                 Assert.Equal(s.Prop.PhaseMapWidth, copy.PhaseMapWidth);
+                HistogramScale zoom = copy.GetHistogramScale("Fe");
+                Assert.Equal(s.Prop.GetHistogramScale("Fe"), zoom);
+                zoom.MaxIntensity = 50;
+                copy.SetHistogramScale("Fe", zoom);
+                Assert.Equal(106f, s.Prop.GetHistogramScale("Fe").MaxIntensity);
                 new DataPHList(copy).MakeAllPhaseImage(0);
                 Assert.Equal(phase.AreaRatio, copied.AreaRatio, 3);
 

@@ -146,9 +146,8 @@ namespace Calvetix.XB.Epma.Data.PHProps
 
 
             // These values are plain fields rather than Item entries, so CopyTo does not carry
-            // them and they are copied by hand. HistogramScale is assigned by reference, so both
-            // objects then share one dictionary.
-            destination.HistogramScale = this.HistogramScale;
+            // them and they are copied by hand. HistogramScale gets a dictionary of its own.
+            destination.HistogramScale = new Dictionary<string, HistogramScale>(this.HistogramScale);
             destination.MaxPlotHeight = this.MaxPlotHeight;
             destination.MaxPlotWidth = this.MaxPlotWidth;
             destination.PhaseMapHeight = this.PhaseMapHeight;
@@ -415,14 +414,13 @@ namespace Calvetix.XB.Epma.Data.PHProps
         /// <returns>同じならtrue</returns>
         public static bool CompareElements(PropsList<ElementProp> elements1, ElementUnit unit1, PropsList<ElementProp> elements2, ElementUnit unit2)
         {
-            if (unit1 != unit2)
+            if (unit1 != unit2 || elements1.Count != elements2.Count)
             {
                 return false;
             }
 
-            // Only checks that every element of the first list has an equal element and value in
-            // the second, so a second list with extra entries still compares equal. Two empty
-            // lists, or an empty first list, give true when the units match.
+            // Checks that every element of the first list has an equal element and value in the
+            // second, which is as long. Two empty lists give true when the units match.
             foreach (ElementProp prop1 in elements1)
             {
                 bool find = false;

@@ -1047,12 +1047,12 @@ namespace Calvetix.XB.Epma.Data.PHProps
                 lits.Add(this.Name1);
                 lits.Add(this.Name2);
                 lits.Add(this.Name3);
-                // This only checks that each of p's names appears among this instance's names, so
-                // duplicates count once. "A,A,B" matches "A,B,B". A null p throws here, unlike the
-                // ordered comparison.
-                if ( lits.Contains( p.Name1 ) &&
-                    lits.Contains(p.Name2) &&
-                    lits.Contains(p.Name3))
+                // Each of p's names takes one matching name out of this instance's names, so a
+                // repeated name must be repeated in both. A null p throws here, unlike the ordered
+                // comparison.
+                if ( lits.Remove( p.Name1 ) &&
+                    lits.Remove(p.Name2) &&
+                    lits.Remove(p.Name3))
                 {
                     return true;
                 }

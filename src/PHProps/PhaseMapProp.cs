@@ -404,9 +404,10 @@ namespace Calvetix.XB.Epma.Data.PHProps
             if (img != null)
             {
                 // The clone keeps the bitmap independent of the stream, because an image made by
-                // Image.FromStream needs its source stream to stay open. Note that img itself is
-                // never disposed. The "as" cast gives null when the decoded image is not a Bitmap.
+                // Image.FromStream needs its source stream to stay open; img itself is then
+                // disposed. The "as" cast gives null when the decoded image is not a Bitmap.
                 this.PhaseImage = img.Clone() as Bitmap;
+                img.Dispose();
             }
         }
 
