@@ -169,9 +169,14 @@ namespace Calvetix.XB.Epma.Data
             if (DataFile.IsAnalyezerFile(path))
             {
                 DataFile dataFile = OpenDataFile(path);
+                if (dataFile == null)
+                {
+                    return;
+                }
                 image = dataFile.ThumbNail.GetPageImage(0);
                 // The name is the first space-separated word of the thumbnail label.
                 name = dataFile.Props.ThumbnailLabel2.Split(' ')[0];
+                dataFile.Close();
             }
             else if (ImgFile.IsImgFile(path))
             {
@@ -246,7 +251,10 @@ namespace Calvetix.XB.Epma.Data
                     pts[2] = new Point(rt.Right, rt.Top);
                     // Apex at the bottom centre, so the filled triangle points down.
                     pts[0] = new Point(unitSize.Width / 2, rt.Bottom);
-                    graphics.FillPolygon(new SolidBrush(color), pts);
+                    using (SolidBrush brush = new SolidBrush(color))
+                    {
+                        graphics.FillPolygon(brush, pts);
+                    }
                     break;
                 case MarkShape.CrossBox:
                     graphics.DrawRectangle(pen, rt);
@@ -254,6 +262,8 @@ namespace Calvetix.XB.Epma.Data
                     graphics.DrawLine(pen, rt.Right, rt.Top, rt.Left, rt.Bottom);
                     break;
             }
+            pen.Dispose();
+            graphics.Dispose();
             return bitmap;
         }
 

@@ -34,7 +34,9 @@ namespace Calvetix.XB.Epma.Data
 
 		    ClrOver = over;
 		    ClrUnder = under;
+		    bmp = null;				// the next GetBitmap draws it again
 
+		    bRainbow = false;
 		    bSolid = true;
 	    }
 
@@ -54,6 +56,7 @@ namespace Calvetix.XB.Epma.Data
 
 		    ClrOver = over;
 		    ClrUnder = under;
+		    bmp = null;				// the next GetBitmap draws it again
 
 		    bRainbow = false;
 		    bSolid = false;
@@ -69,6 +72,7 @@ namespace Calvetix.XB.Epma.Data
 		    // Leaves arrColors as it was. ColorCount reports 256 in this mode.
 		    ClrOver = over;
 		    ClrUnder = under;
+		    bmp = null;				// the next GetBitmap draws it again
 
 		    bRainbow = true;
 		    bSolid = false;
@@ -104,9 +108,8 @@ namespace Calvetix.XB.Epma.Data
 
             if (bmp != null)
             {
-                if (bmp.Width == width && bmp.Height == height)
+                if (bmp.Width == width+1 && bmp.Height == height+1)
                 {
-                    bmp = new Bitmap(width, height);
                     return bmp;
                 }
                 else
@@ -159,7 +162,7 @@ namespace Calvetix.XB.Epma.Data
 
 		    // Ticks are a tenth of the short side long.
 		    int len = width/10;
-		    if( len < 0 ) len = 1;
+		    if( len < 1 ) len = 1;
 
 		    // 極値領域のブロックライン
             Pen pen;
@@ -215,6 +218,7 @@ namespace Calvetix.XB.Epma.Data
             {
 		    g.DrawRectangle( pen, 0, 0, width, height );
             }
+		    g.Dispose();
 
 		    return bmp;
 	    }
@@ -249,6 +253,7 @@ namespace Calvetix.XB.Epma.Data
 				    // 0 at the bottom.
 				    SolidBrush b = new SolidBrush( arrColors[arrColors.Length-i-1] );
 				    g.FillRectangle( b, rt );
+				    b.Dispose();
 			    }
 		    }
 	    }
@@ -274,9 +279,11 @@ namespace Calvetix.XB.Epma.Data
                 else
                 {
                     // arrColors[1] at the top, arrColors[0] at the bottom.
+                    brush.Dispose();
                     brush = new LinearGradientBrush(rect, arrColors[1], arrColors[0], LinearGradientMode.Vertical);
                     g.FillRectangle(brush, rect);
                 }
+                brush.Dispose();
             }
         }
         #endregion
@@ -315,6 +322,10 @@ namespace Calvetix.XB.Epma.Data
 			    {
 				    arrColors[index] = newColor;
 			    }
+		    }
+		    else if( bRainbow )
+		    {
+			    // The rainbow's colours are fixed; it has no colour array to change.
 		    }
 		    else if( 0.5 <= percent )
 		    {

@@ -22,6 +22,10 @@ namespace PhaseAnalysis.Tests
                 Assert.Equal(Color.Blue.ToArgb(), bmp.GetPixel(10, 50).ToArgb());
                 Assert.Equal(Color.Lime.ToArgb(), bmp.GetPixel(10, 150).ToArgb());
                 Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(10, 250).ToArgb());
+                // A palette one pixel larger is drawn too, not left blank.
+                Bitmap larger = palette.GetBitmap(21, 301);
+                Assert.Equal(new Size(22, 302), larger.Size);
+                Assert.Equal(Color.Blue.ToArgb(), larger.GetPixel(10, 50).ToArgb());
 
                 // The index is reversed to match the drawing: 0.2 is the bottom block, entry 2.
                 palette.SetColor(0.2, Color.Yellow);
@@ -53,6 +57,10 @@ namespace PhaseAnalysis.Tests
                 Color high = wide.GetPixel(290, 10), low = wide.GetPixel(10, 10);
                 Assert.True(high.R > 200 && high.B < 50, high.ToString());
                 Assert.True(low.B > 200 && low.R < 50, low.ToString());
+                // The rainbow's colours are fixed; only its ends can be set.
+                rainbow.SetColor(0.5, Color.Lime);
+                rainbow.SetColor(1, Color.Navy);
+                Assert.Equal(Color.Navy, rainbow.GetTopColor());
                 Assert.Null(rainbow.GetBitmap(-1, 20));
             }
         }
