@@ -4,12 +4,10 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
 using Calvetix.XB.Epma.Base;
-using Calvetix.XB.Epma.Operation;
 using Calvetix.XB.Epma.Types;
 using Calvetix.XB.Epma.Props;
 using Calvetix.XB.Epma.Text;
 using Calvetix.XB.Epma.Data.PHProps;
-using Calvetix.XB.Epma.Data.MAProps;
 
 namespace Calvetix.XB.Epma.Data
 {

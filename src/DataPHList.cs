@@ -10,7 +10,6 @@ using Calvetix.XB.Epma.Types;
 using Calvetix.XB.Epma.Data.PHProps;
 using Calvetix.XB.Epma.Service;
 using Calvetix.XB.Epma.Props;
-using Calvetix.XB.Epma.Utility;
 
 using Calvetix.XB.Epma.Properties;
 

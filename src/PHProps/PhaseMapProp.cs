@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.IO;
 using Calvetix.XB.Epma.Base;
-using Calvetix.XB.Epma.Data.MAProps;
 
 namespace Calvetix.XB.Epma.Data.PHProps
 {
