@@ -83,7 +83,7 @@ namespace Calvetix.XB.Epma.Data
             // below is therefore offset by pathBounds.Left and pathBounds.Top.
             Rectangle pathBounds = Rectangle.Ceiling(areaPath.GetBounds());
 
-            PhaseSelection lastAspect = phase.Selection;
+            PhaseSelection selection = phase.Selection;
             bool hasConcentration = listProp.HasConcentration;
             Color phaseColor = phase.Color;
             int areaCount = 0;
@@ -193,12 +193,12 @@ namespace Calvetix.XB.Epma.Data
                     }
                     // Or: a pixel counts once, as soon as any area matches, and the remaining
                     // areas are skipped.
-                    if (lastAspect == PhaseSelection.Or)
+                    if (selection == PhaseSelection.Or)
                     {
                         for (int i = 0; i < phase.AreaList.Count; i++)
                         {
                             if (UpdateAreaImage(k, j, pImageData, pathBounds, phase.AreaList[i], listProp, hasConcentration,
-                                                                aImageData[i], phaseColor, lastAspect))
+                                                                aImageData[i], phaseColor, selection))
                             {
                                 areaCount++;
                                 break; // for (int i ...)
@@ -217,7 +217,7 @@ namespace Calvetix.XB.Epma.Data
                             for (int i = 1; i < phase.AreaList.Count; i++)
                             {
                                 if (!UpdateAreaImage(k, j, pImageData, pathBounds, phase.AreaList[i], listProp, hasConcentration,
-                                                                    aImageData[i], phaseColor, lastAspect))
+                                                                    aImageData[i], phaseColor, selection))
                                 {
                                     areaCount--;
                                     SetPixel(pImageData, k - pathBounds.Left, j - pathBounds.Top, Color.Transparent);

@@ -96,13 +96,13 @@ namespace Calvetix.XB.Epma.Data
         /// <returns></returns>
         public int PointToSumHistogram(int x, PhaseMapProp map, Bitmap image)
         {
-            Rectangle Bounds = GetSumHistogramPlotBounds(image);
+            Rectangle bounds = GetSumHistogramPlotBounds(image);
 
-            if(x < Bounds.Left)
+            if(x < bounds.Left)
             {
                 return (int)Math.Floor(map.MinSumIntensity);
             }
-            else if(Bounds.Right < x)
+            else if(bounds.Right < x)
             {
                 return (int)Math.Ceiling(map.MaxSumIntensity);
             }
@@ -111,7 +111,7 @@ namespace Calvetix.XB.Epma.Data
                 // Maps a column linearly onto the intensity range widened to whole numbers. For
                 // example, with Min 10.2 and Max 99.5 the range is 10..100, and with width 201, x
                 // = 100 gives 100·90/200 + 10 = 55.
-                return (int)((x * (Math.Ceiling(map.MaxSumIntensity) - Math.Floor(map.MinSumIntensity))) / (Bounds.Width - 1) + Math.Floor(map.MinSumIntensity));
+                return (int)((x * (Math.Ceiling(map.MaxSumIntensity) - Math.Floor(map.MinSumIntensity))) / (bounds.Width - 1) + Math.Floor(map.MinSumIntensity));
             }
         }
 
@@ -124,19 +124,19 @@ namespace Calvetix.XB.Epma.Data
         /// <returns></returns>
         public int PointToSumHistogramScreen(float x, PhaseMapProp map, Bitmap image)
         {
-            Rectangle Bounds = GetSumHistogramPlotBounds(image);
+            Rectangle bounds = GetSumHistogramPlotBounds(image);
 
             // This is the inverse of PointToSumHistogram. Results outside the plot return -1 so
             // the caller can skip drawing.
-            int X = 
-                (int)(((x - Math.Floor(map.MinSumIntensity)) * (Bounds.Width - 1)) / (Math.Ceiling(map.MaxSumIntensity) - Math.Floor(map.MinSumIntensity)));
+            int screenX = 
+                (int)(((x - Math.Floor(map.MinSumIntensity)) * (bounds.Width - 1)) / (Math.Ceiling(map.MaxSumIntensity) - Math.Floor(map.MinSumIntensity)));
             
-            if(X < Bounds.Left || Bounds.Right < X)
+            if(screenX < bounds.Left || bounds.Right < screenX)
             {
                 return -1;
             }
 
-            return X;
+            return screenX;
         }
 
         /// <summary>
@@ -171,10 +171,9 @@ namespace Calvetix.XB.Epma.Data
             {
                 {
                     var textSize = graphics.MeasureString(imageA.DisplayName, textFont);
-                    graphics.DrawString(imageA.DisplayName, textFont, _foreBrush, (float)(int)(vertexes[0].X - textSize.Width / 2), vertexes[0].Y - (textSize.Height + 10));
+                    graphics.DrawString(imageA.DisplayName, textFont, _foreBrush, (int)(vertexes[0].X - textSize.Width / 2), vertexes[0].Y - (textSize.Height + 10));
                 }
                 {
-                    var textSize = graphics.MeasureString(imageB.DisplayName, textFont);
                     graphics.DrawString(imageB.DisplayName, textFont, _foreBrush, vertexes[1].X + 7, vertexes[1].Y + 7);
                 }
                 {
@@ -200,15 +199,15 @@ namespace Calvetix.XB.Epma.Data
                         // A-C
                         drawX = vertexes[0].X - xRate * i;
                         drawY = vertexes[0].Y + yRate * i;
-                        graphics.DrawLine(_forePen, drawX, drawY, (float)(drawX - height), drawY);
+                        graphics.DrawLine(_forePen, drawX, drawY, drawX - height, drawY);
 
                         // A-B
                         drawX = vertexes[0].X + xRate * i;
-                        graphics.DrawLine(_forePen, drawX, drawY, (float)(drawX + height * bRate), drawY - height);
+                        graphics.DrawLine(_forePen, drawX, drawY, drawX + height * bRate, drawY - height);
 
                         // B-C
                         drawX = vertexes[2].X + xRate * i * 2;
-                        graphics.DrawLine(_forePen, drawX, bY, (float)(drawX + height * bRate), bY + height);
+                        graphics.DrawLine(_forePen, drawX, bY, drawX + height * bRate, bY + height);
                     }
 
                     // Medium ticks every 10 %, drawn longer.
@@ -222,15 +221,15 @@ namespace Calvetix.XB.Epma.Data
                         // A-C
                         drawX = vertexes[0].X - xRate * i;
                         drawY = vertexes[0].Y + yRate * i;
-                        graphics.DrawLine(_forePen, drawX, drawY, (float)(drawX - height), drawY);
+                        graphics.DrawLine(_forePen, drawX, drawY, drawX - height, drawY);
 
                         // A-B
                         drawX = vertexes[0].X + xRate * i;
-                        graphics.DrawLine(_forePen, drawX, drawY, (float)(drawX + height * bRate), drawY - height);
+                        graphics.DrawLine(_forePen, drawX, drawY, drawX + height * bRate, drawY - height);
 
                         // B-C
                         drawX = vertexes[2].X + xRate * i * 2;
-                        graphics.DrawLine(_forePen, drawX, bY, (float)(drawX + height * bRate), bY + height);
+                        graphics.DrawLine(_forePen, drawX, bY, drawX + height * bRate, bY + height);
                     }
 
                     // Major ticks every 20 %. The xRate and yRate values set here are also used
@@ -244,15 +243,15 @@ namespace Calvetix.XB.Epma.Data
                         // A-C
                         drawX = vertexes[0].X - xRate * i;
                         drawY = vertexes[0].Y + yRate * i;
-                        graphics.DrawLine(_forePen, drawX, drawY, (float)(drawX - height), drawY);
+                        graphics.DrawLine(_forePen, drawX, drawY, drawX - height, drawY);
 
                         // A-B
                         drawX = vertexes[0].X + xRate * i;
-                        graphics.DrawLine(_forePen, drawX, drawY, (float)(drawX + height * bRate), drawY - height);
+                        graphics.DrawLine(_forePen, drawX, drawY, drawX + height * bRate, drawY - height);
 
                         // B-C
                         drawX = vertexes[2].X + xRate * i * 2;
-                        graphics.DrawLine(_forePen, drawX, bY, (float)(drawX + height * bRate), bY + height);
+                        graphics.DrawLine(_forePen, drawX, bY, drawX + height * bRate, bY + height);
                     }
 
                     if(_dispSettingsProp.Grid)
@@ -299,7 +298,7 @@ namespace Calvetix.XB.Epma.Data
                         var bMinDataSize = graphics.MeasureString(bMinData, textFont);
                         var bMaxDataSize = graphics.MeasureString(bMaxData, textFont);
 
-                        graphics.DrawString(bMinData, textFont, _foreBrush, (float)(vertexes[1].X - bMinDataSize.Width), (float)(vertexes[2].Y + 15));
+                        graphics.DrawString(bMinData, textFont, _foreBrush, vertexes[1].X - bMinDataSize.Width, vertexes[2].Y + 15);
                         graphics.DrawString(bMaxData, textFont, _foreBrush, vertexes[2].X, vertexes[2].Y + 15);
                     }
                     {
@@ -349,7 +348,7 @@ namespace Calvetix.XB.Epma.Data
         /// <returns></returns>
         public Bitmap DrawThreeAxisImageDT(int mapNo)
         {
-            Calvetix.XB.Epma.Types.PHPlotStyle style;
+            PHPlotStyle style;
             DataPHListProp dataProp;
             PhaseMapProp mapProp;
             CombinationProp combination;
@@ -365,8 +364,8 @@ namespace Calvetix.XB.Epma.Data
             }
 
             style = _dispSettingsProp.PlotStyle;
-            dataProp = (DataListProp as DataPHListProp);
-            mapProp = (dataProp).PhaseMapList[mapNo];
+            dataProp = DataListProp as DataPHListProp;
+            mapProp = dataProp.PhaseMapList[mapNo];
             combination = mapProp.ThreeAxisAssigned;
 
             if(dataProp.GetThreeAxisImages(combination, out imageA, out imageB, out imageC) == false)
@@ -433,34 +432,34 @@ namespace Calvetix.XB.Epma.Data
             BitmapData canvasData = RegionOf(canvasLock, threeAxis);
 
             Bitmap maskBitmap;
-            BitmapData data2;
+            BitmapData maskData;
 
-            using(Bitmap compositeBitmap = new Bitmap(dataProp.MAImageWidth, dataProp.MAImageHeight, PixelFormat.Format24bppRgb))
+            using(Bitmap regionBitmap = new Bitmap(dataProp.MAImageWidth, dataProp.MAImageHeight, PixelFormat.Format24bppRgb))
             {
                 // The analysis region is filled white so that the 1-bpp conversion below marks the
                 // pixels inside it as visible.
-                using(Graphics graphics = Graphics.FromImage(compositeBitmap))
+                using(Graphics graphics = Graphics.FromImage(regionBitmap))
                 {
                     graphics.FillPath(Brushes.White, region);
                 }
 
-                var data = compositeBitmap.LockBits(
-                    new Rectangle(0, 0, compositeBitmap.Width, compositeBitmap.Height),
+                var regionData = regionBitmap.LockBits(
+                    new Rectangle(0, 0, regionBitmap.Width, regionBitmap.Height),
                     ImageLockMode.ReadOnly,
                     PixelFormat.Format24bppRgb);
 
                 {
-                    maskBitmap = new Bitmap(compositeBitmap.Width, compositeBitmap.Height, PixelFormat.Format1bppIndexed);
-                    data2 = maskBitmap
+                    maskBitmap = new Bitmap(regionBitmap.Width, regionBitmap.Height, PixelFormat.Format1bppIndexed);
+                    maskData = maskBitmap
                         .LockBits(
-                        new Rectangle(0, 0, compositeBitmap.Width, compositeBitmap.Height),
+                        new Rectangle(0, 0, regionBitmap.Width, regionBitmap.Height),
                         ImageLockMode.ReadWrite,
                         PixelFormat.Format1bppIndexed);
 
-                    Convert24bppTo1bppBitmapdata(data, data2);
+                    Convert24bppTo1bppBitmapdata(regionData, maskData);
                 }
 
-                compositeBitmap.UnlockBits(data);
+                regionBitmap.UnlockBits(regionData);
             }
 
             // Only the bounding box of the region is scanned. Pixels outside the region are
@@ -469,7 +468,7 @@ namespace Calvetix.XB.Epma.Data
             {
                 for(int x = drawingBounds.Left; x < drawingBounds.Right; x++)
                 {
-                    if(mapProp.AnalyzeMode == AnalyzeMode.PartialArea && !Pixel1bitIsVisible(data2, x, y))
+                    if(mapProp.AnalyzeMode == AnalyzeMode.PartialArea && !Pixel1bitIsVisible(maskData, x, y))
                     {
                         continue;
                     }
@@ -496,14 +495,14 @@ namespace Calvetix.XB.Epma.Data
                     // 0.577, so row 299 starts at about 172.4 and B = 0.5 adds 345.5, giving 517.
                     int drawX = (int)(aspect * (threeAxis.Height - drawY - 1) + (((float)threeAxis.Width - 1) * b / total));
 
-                    if(style == Types.PHPlotStyle.LevelSlice)
+                    if(style == PHPlotStyle.LevelSlice)
                     {
                         // In LevelSlice mode nothing is drawn in this pass; each pixel only adds
                         // one hit to the bin it falls in. The colouring happens after the loop.
                         levelArray[(threeAxis.Width * drawY) + drawX]++;
                         continue;
                     }
-                    else if(style == Types.PHPlotStyle.Scatter_and_LevelSlice)
+                    else if(style == PHPlotStyle.Scatter_and_LevelSlice)
                     {
                         Color color = _forePen.Color;
 
@@ -557,7 +556,7 @@ namespace Calvetix.XB.Epma.Data
             }
 
             // マスク画像のlock解除
-            maskBitmap.UnlockBits(data2);
+            maskBitmap.UnlockBits(maskData);
             maskBitmap.Dispose();
 
             // Colouring by hit count needs the final counts, so it runs only after every point has
@@ -575,7 +574,7 @@ namespace Calvetix.XB.Epma.Data
                 int index = 0;
                 // Builds a lookup table with one colour per count in levelMin..levelMax, so that
                 // each pixel's colour is a single array access.
-                System.Drawing.Color[] shortColorList = new System.Drawing.Color[levelMax - levelMin +1];
+                Color[] shortColorList = new Color[levelMax - levelMin +1];
                 for(int i = 0; i < shortColorList.Length; i++)
                 {
                     // 一致する区間にわけ入る

@@ -77,7 +77,7 @@ namespace Calvetix.XB.Epma.Data
             double rateY = (double)(plotBounds[1].Y - plotBounds[0].Y - 1) / (double)(viewBounds[1].Y - viewBounds[0].Y - 1);
             double maxSumIntensity = Double.MinValue;
             double minSumIntensity = Double.MaxValue;
-            List<double> powList = new List<double>();
+            List<double> sumIntensities = new List<double>();
 
             double dRangeMin = map.RangeMin;
             double dRangeMax = map.RangeMax;
@@ -112,7 +112,7 @@ namespace Calvetix.XB.Epma.Data
 
             // Mask of the analysed area at phase-map size; white pixels mark those inside the area
             // for the partial-area test below.
-            Bitmap tempImage = new Bitmap(dataPHProp.PhaseMapWidth, dataPHProp.PhaseMapHeight, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+            Bitmap tempImage = new Bitmap(dataPHProp.PhaseMapWidth, dataPHProp.PhaseMapHeight, PixelFormat.Format24bppRgb);
             using (Graphics g = Graphics.FromImage(tempImage))
             {
                 g.FillPath(Brushes.White, analyzingArea);
@@ -138,7 +138,7 @@ namespace Calvetix.XB.Epma.Data
                     if (dSum < Double.Epsilon) // max(dSum) = 0
                         continue;
 
-                    powList.Add(dSum);
+                    sumIntensities.Add(dSum);
                     maxSumIntensity = Math.Max(dSum, maxSumIntensity);
                     minSumIntensity = Math.Min(dSum, minSumIntensity);
 
@@ -315,15 +315,15 @@ namespace Calvetix.XB.Epma.Data
                     // level whose threshold is at or below it. nLevel starts at 0 and the loop
                     // assumes the first threshold equals lineMinCnt, so nLevel-1 is at least 0.
                     Color[] lineColors = new Color[lineMaxCnt - lineMinCnt + 1];
-                    for (int pow = 0; pow < lineMaxCnt - lineMinCnt + 1; ++pow)
+                    for (int countOffset = 0; countOffset < lineMaxCnt - lineMinCnt + 1; ++countOffset)
                     {
                         while (nLevel < nSlices)
                         {
-                            if (colorLevelProp.ColorList[nLevel].Count > pow + lineMinCnt)
+                            if (colorLevelProp.ColorList[nLevel].Count > countOffset + lineMinCnt)
                                 break;
                             ++nLevel;
                         }
-                        lineColors[pow] = colorLevelProp.ColorList[nLevel - 1].Color;
+                        lineColors[countOffset] = colorLevelProp.ColorList[nLevel - 1].Color;
                     }
 
                     for (int y = 0; y < scatterRect.Height; ++y)
@@ -391,16 +391,16 @@ namespace Calvetix.XB.Epma.Data
             float scale = (float)((maxSumIntensity - minSumIntensity) / (histogramRect.Width - 1));
             int binsSize = Math.Max(1, (int)Math.Ceiling((double)scale));
 
-            int[] yaxis = new int[histogramRect.Width];
-            foreach (double pow in powList)
+            int[] binCounts = new int[histogramRect.Width];
+            foreach (double sumIntensity in sumIntensities)
             {
                 // Rounded to the nearest bin; with binsSize at least scale this stays below
-                // yaxis.Length.
-                int index = (int)((pow - minSumIntensity) / binsSize + 0.5);
-                yaxis[index]++;
+                // binCounts.Length.
+                int index = (int)((sumIntensity - minSumIntensity) / binsSize + 0.5);
+                binCounts[index]++;
             }
             int scaleMax = 0;
-            foreach (int count in yaxis)
+            foreach (int count in binCounts)
                 scaleMax = Math.Max(count, scaleMax);
             // Ten percent headroom so the tallest bar does not touch the top edge.
             scaleMax = (int)(scaleMax * 1.1);
@@ -411,20 +411,19 @@ namespace Calvetix.XB.Epma.Data
 
                 if (0 < scaleMax)
                 {
-                    for (int i = 0; i < yaxis.Length; i++)
+                    for (int i = 0; i < binCounts.Length; i++)
                     {
                         // Each column reads the bin its intensity falls in; when binsSize exceeds
                         // scale several columns share one bin.
-                        int iPlot = yaxis[(int)(i * scale / binsSize)];
-                        int x = i;
+                        int iPlot = binCounts[(int)(i * scale / binsSize)];
                         int y = (int)((histogramRect.Height - 1) * iPlot / scaleMax + 0.5);
-                        g.DrawLine(_forePen, x, histogramRect.Height - 1, x, histogramRect.Height - y - 1);
+                        g.DrawLine(_forePen, i, histogramRect.Height - 1, i, histogramRect.Height - y - 1);
                     }
                 }
             }
             // With no plotted pixels the min/max still hold their sentinel values and are reset to
             // 0 before being stored on the map.
-            if (powList.Count == 0)
+            if (sumIntensities.Count == 0)
             {
                 maxSumIntensity = minSumIntensity = 0;
             }
@@ -701,8 +700,6 @@ namespace Calvetix.XB.Epma.Data
             int nHeight = plotBounds[1].Y - plotBounds[0].Y;
             float fSlope = nWidth / (2 * (float)nHeight);
             Point[] viewBounds = GetThreeAxisViewBounds(map, plotBounds);
-            GraphicsPath viewPath = new GraphicsPath();
-            viewPath.AddPolygon(viewBounds);
             Point offset = new Point(plotBounds[2].X - viewBounds[2].X, plotBounds[0].Y - viewBounds[0].Y);
             double rateX = (double)(plotBounds[2].X - plotBounds[1].X - 1) / (double)(viewBounds[2].X - viewBounds[1].X - 1);
             double rateY = (double)(plotBounds[1].Y - plotBounds[0].Y - 1) / (double)(viewBounds[1].Y - viewBounds[0].Y - 1);
@@ -710,16 +707,13 @@ namespace Calvetix.XB.Epma.Data
             // through PointToThreeAxisScatter can move the point by a pixel.
             float yTPos = (float)(plotBounds[1].Y - (nHeight - 1.0) * p[0]);
             float xTPos = (float)(plotBounds[2].X + fSlope * (plotBounds[1].Y - yTPos) + (nWidth - 1.0) * p[1]);
-            Point result = new Point((int)((xTPos - plotBounds[2].X + offset.X) * rateX + plotBounds[2].X),
-                                        (int)((yTPos - plotBounds[0].Y + offset.Y) * rateY + plotBounds[0].Y));
-
-            return result;
+            return new Point((int)((xTPos - plotBounds[2].X + offset.X) * rateX + plotBounds[2].X),
+                                (int)((yTPos - plotBounds[0].Y + offset.Y) * rateY + plotBounds[0].Y));
         }
 
         private Point[] GetThreeAxisViewBounds(PhaseMapProp phaseMap, Point[] plotBounds)
         {
-            ThreeAxisScale scale = phaseMap.ThreeAxisScale;
-            return GetThreeAxisViewBounds(scale, plotBounds);
+            return GetThreeAxisViewBounds(phaseMap.ThreeAxisScale, plotBounds);
         }
 
         public Point[] GetThreeAxisViewBounds(ThreeAxisScale scale, Point[] plotBounds)
@@ -773,7 +767,7 @@ namespace Calvetix.XB.Epma.Data
         /// <param name="map">•`‰æ‚·‚é”_—Ìƒ}ƒbƒv</param>
         /// <param name="no">•ƒ‚Ì”</param>
         /// <returns>•`‰æ‚³‚ê‚½Image</returns>
-        public Image MakeThreeAxisMiniatureImage(System.Drawing.Rectangle r, PhaseMapProp map, int no)
+        public Image MakeThreeAxisMiniatureImage(Rectangle r, PhaseMapProp map, int no)
         {
             String name = String.Empty;
             switch (no)

@@ -46,17 +46,17 @@ namespace Calvetix.XB.Epma.Data
             {
                 _twoAxisCancel = false;
             }
-            bool phOut = export != null;
+            bool exporting = export != null;
             // Export always counts pixels per cell (Plot style), whatever style is set for
             // display.
-            PHPlotStyle phPlotStyle = (phOut ? PHPlotStyle.Plot : _dispSettingsProp.PlotStyle);
-            var phdp = this.DataListProp as DataPHListProp;
-            var map = phdp.PhaseMapList[mapNo];
+            PHPlotStyle plotStyle = (exporting ? PHPlotStyle.Plot : _dispSettingsProp.PlotStyle);
+            var dataPHProp = this.DataListProp as DataPHListProp;
+            var map = dataPHProp.PhaseMapList[mapNo];
             MAImageProp image1;
             MAImageProp image2;
             // If either axis has no image, all three bitmaps are filled with the outer background
             // and nothing else is drawn.
-            if (phdp.GetTwoAxisImages(map.TwoAxisAssigned, out image1, out image2) == false)
+            if (dataPHProp.GetTwoAxisImages(map.TwoAxisAssigned, out image1, out image2) == false)
             {
                 using (Graphics gr = Graphics.FromImage(scImage))
                 using (Graphics he = Graphics.FromImage(hhImage))
@@ -69,15 +69,15 @@ namespace Calvetix.XB.Epma.Data
                 }
             }
 
-            System.Drawing.Drawing2D.GraphicsPath path = GetAnalyzingArea(phdp, map);
+            System.Drawing.Drawing2D.GraphicsPath path = GetAnalyzingArea(dataPHProp, map);
             RectangleF bounds = GetTwoAxisViewBounds(map);
-            bool hasConc = phdp.HasConcentration;
+            bool hasConc = dataPHProp.HasConcentration;
 
             // データ出力時のサイズを決定する。
             Size outSize = new Size();
             // In Plot style each output pixel is a count cell, so the grid is capped at 200 by 200
             // whatever the target size. The width is the axis range in data steps, rounded.
-            if (phPlotStyle == PHPlotStyle.Plot)
+            if (plotStyle == PHPlotStyle.Plot)
             {
                 outSize.Width = Math.Min(200, (int)(image1.StepC * bounds.Width + 0.5));
                 outSize.Height = Math.Min(200, (int)(image2.StepC * bounds.Height + 0.5));
@@ -116,10 +116,10 @@ namespace Calvetix.XB.Epma.Data
             double cr1 = (0 < bounds.Width ? bounds.Width : 1) / (scBounds.Width - 1);
             double cr2 = (0 < bounds.Height ? bounds.Height : 1) / (scBounds.Height - 1);
             // Histogram bin width in whole data steps, rounded up so one bin never spans less than
-            // one output pixel. The bin index is computed at line 155, and the bins are spread
-            // back over columns at line 346.
-            int img_cr1 = (int)Math.Ceiling(image1.StepC * cr1);
-            int img_cr2 = (int)Math.Ceiling(image2.StepC * cr2);
+            // one output pixel. The bin index is computed in the scan below, and the bins are
+            // spread back over columns when the histograms are drawn.
+            int binWidth1 = (int)Math.Ceiling(image1.StepC * cr1);
+            int binWidth2 = (int)Math.Ceiling(image2.StepC * cr2);
 
             using (Graphics temp = Graphics.FromImage(scTemp))
             {
@@ -127,7 +127,7 @@ namespace Calvetix.XB.Epma.Data
             }
             int[] plots = new int[scBounds.Width * scBounds.Height];
             BitmapData scData = scTemp.LockBits(scBounds, ImageLockMode.ReadWrite, scTemp.PixelFormat);
-            Bitmap inPath = new Bitmap(phdp.PhaseMapWidth, phdp.PhaseMapHeight, PixelFormat.Format24bppRgb);
+            Bitmap inPath = new Bitmap(dataPHProp.PhaseMapWidth, dataPHProp.PhaseMapHeight, PixelFormat.Format24bppRgb);
             // White marks the pixels inside the analysis path. PixelIsVisible reads this mask when
             // only part of the area is analysed.
             using (Graphics g = Graphics.FromImage(inPath))
@@ -155,9 +155,9 @@ namespace Calvetix.XB.Epma.Data
 
                         ix = (int)((gr1 - bounds.Left) / cr1);
                         iy = (int)((gr2 - bounds.Top) / cr2);
-                        if (phPlotStyle != PHPlotStyle.Plot)
+                        if (plotStyle != PHPlotStyle.Plot)
                         {
-                            if (phPlotStyle != PHPlotStyle.Phase)
+                            if (plotStyle != PHPlotStyle.Phase)
                             {
                                 SetPixel(scData, ix, iy, _forePen.Color);
                             }
@@ -198,8 +198,8 @@ namespace Calvetix.XB.Epma.Data
                         // Histogram bins come from the value in data steps divided by the bin
                         // width. They do not come from the plot column, so bins are uniform in
                         // steps.
-                        ix = (int)(image1.StepC * (gr1 - bounds.Left) / img_cr1);
-                        iy = (int)(image2.StepC * (gr2 - bounds.Top) / img_cr2);
+                        ix = (int)(image1.StepC * (gr1 - bounds.Left) / binWidth1);
+                        iy = (int)(image2.StepC * (gr2 - bounds.Top) / binWidth2);
                         hPlots[ix]++;
                         vPlots[iy]++;
                     }
@@ -209,7 +209,7 @@ namespace Calvetix.XB.Epma.Data
                 // whatever rows were already counted.
                 lock (this)
                 {
-                    if (_twoAxisCancel == true)
+                    if (_twoAxisCancel)
                         break;
                 }
                 if (this.TwoAxisReportProgress != null)
@@ -224,46 +224,46 @@ namespace Calvetix.XB.Epma.Data
 
             // Phase Map Image表示でデータをクリアしたものは表示の都合上、
             // Plots.Count > LevelList.Max()となっている可能性もある
-            if (phPlotStyle == PHPlotStyle.Plot && !phOut)
+            if (plotStyle == PHPlotStyle.Plot && !exporting)
             {
                 int min = 0;
                 int max = -1;
-                ColorLevelProp clvP = phdp.GetColorLevel(map.TwoAxisAssigned);
-                if (clvP != null)
+                ColorLevelProp colorLevelProp = dataPHProp.GetColorLevel(map.TwoAxisAssigned);
+                if (colorLevelProp != null)
                 {
                     // A list of explicit levels is reduced to its first and last counts. The list
                     // is then cleared and stored, so later draws use only the min and max.
-                    if (clvP.ColorList != null && clvP.ColorList.Count > 1)
+                    if (colorLevelProp.ColorList != null && colorLevelProp.ColorList.Count > 1)
                     {
-                        clvP.MinPlot = clvP.ColorList[0].Count;
-                        clvP.MaxPlot = clvP.ColorList[clvP.ColorList.Count - 1].Count;
-                        clvP.ColorList.Clear();
-                        phdp.SetColorLevel(clvP);
+                        colorLevelProp.MinPlot = colorLevelProp.ColorList[0].Count;
+                        colorLevelProp.MaxPlot = colorLevelProp.ColorList[colorLevelProp.ColorList.Count - 1].Count;
+                        colorLevelProp.ColorList.Clear();
+                        dataPHProp.SetColorLevel(colorLevelProp);
                     }
-                    min = clvP.MinPlot;
-                    max = clvP.MaxPlot;
+                    min = colorLevelProp.MinPlot;
+                    max = colorLevelProp.MaxPlot;
                 }
                 else
                 {
-                    clvP = new ColorLevelProp();
-                    map.TwoAxisAssigned.CopyTo(clvP.Elements);
+                    colorLevelProp = new ColorLevelProp();
+                    map.TwoAxisAssigned.CopyTo(colorLevelProp.Elements);
                 }
                 // A max of zero or less means no usable stored range. The range is then taken from
                 // the counts just gathered and saved for the next draw.
                 if (max <= 0)
                 {
                     GetLevelMinMax(plots, out min, out max);
-                    clvP.MinPlot = min;
-                    clvP.MaxPlot = max;
-                    phdp.SetColorLevel(clvP);
+                    colorLevelProp.MinPlot = min;
+                    colorLevelProp.MaxPlot = max;
+                    dataPHProp.SetColorLevel(colorLevelProp);
                 }
 
                 // The levels are rebuilt with 160 steps between min and max, using the current
                 // background colour and adjustment.
-                clvP = ColorLevelProp.Create(min, max, 160, _dispSettingsProp.InsideBGColor, _dispSettingsProp.ColorLevelAdjust);
-                int lvCnt = clvP.ColorList.Count;
-                int clvMin = clvP.ColorList[0].Count;
-                int clvMax = clvP.ColorList[lvCnt - 1].Count;
+                colorLevelProp = ColorLevelProp.Create(min, max, 160, _dispSettingsProp.InsideBGColor, _dispSettingsProp.ColorLevelAdjust);
+                int lvCnt = colorLevelProp.ColorList.Count;
+                int clvMin = colorLevelProp.ColorList[0].Count;
+                int clvMax = colorLevelProp.ColorList[lvCnt - 1].Count;
                 int clvIdx = 0;
 
                 // Lookup table with one colour per count from clvMin to clvMax. Each count takes
@@ -271,14 +271,13 @@ namespace Calvetix.XB.Epma.Data
                 // first level's Count is clvMin, the loop always advances at least once, so index
                 // clvIdx - 1 is never negative.
                 Color[] plotColors = new Color[clvMax - clvMin + 1];
-                for (int i = 0, c = 0; i < plotColors.Length; i++)
+                for (int i = 0; i < plotColors.Length; i++)
                 {
-                    while (clvIdx < lvCnt && clvP.ColorList[clvIdx].Count <= c + clvMin)
+                    while (clvIdx < lvCnt && colorLevelProp.ColorList[clvIdx].Count <= i + clvMin)
                     {
                         clvIdx++;
                     }
-                    plotColors[c] = clvP.ColorList[clvIdx - 1].Color;
-                    c++;
+                    plotColors[i] = colorLevelProp.ColorList[clvIdx - 1].Color;
                 }
                 for (int y = 0; y < scBounds.Height; y++)
                 {
@@ -306,7 +305,7 @@ namespace Calvetix.XB.Epma.Data
 
             // Export returns only the raw counts and grid size. No display image or histogram is
             // drawn.
-            if (phOut)
+            if (exporting)
             {
                 export.Plots = plots;
                 export.Width = scBounds.Width;
@@ -398,14 +397,14 @@ namespace Calvetix.XB.Epma.Data
                 gr.DrawString(text2, font, _foreBrush, 0.0f, 0.0f);
                 gr.Restore(graphicsState);
 
-                if (_dispSettingsProp.Identify && hasConc && phdp.IdentificationList.Count > 0)
+                if (_dispSettingsProp.Identify && hasConc && dataPHProp.IdentificationList.Count > 0)
                 {
                     DrawTwoAxisCompounds(gr, image1, image2, plotBounds, scale);
                 }
             }
 
             // From here cr1 and cr2 are in data steps per output pixel. This matches the units of
-            // img_cr1 and img_cr2 for mapping columns to bins at lines 346 and 403.
+            // binWidth1 and binWidth2 for mapping columns to bins in the histograms below.
             cr1 = image1.StepC * cr1;
             cr2 = image2.StepC * cr2;
 
@@ -428,7 +427,7 @@ namespace Calvetix.XB.Epma.Data
                     {
                         // Each column shows the bin its data position falls in. Several adjacent
                         // columns can share one bin when a bin is wider than a pixel.
-                        int x = (int)(hPlots[(int)(i * cr1 / img_cr1)] * step + 0.5);
+                        int x = (int)(hPlots[(int)(i * cr1 / binWidth1)] * step + 0.5);
                         gr.DrawLine(_forePen, i, heTemp.Height, i, heTemp.Height - x - 1);
                     }
                 }
@@ -469,7 +468,7 @@ namespace Calvetix.XB.Epma.Data
                 gr.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.Half;
                 gr.DrawImage(heTemp, hPlotBounds);
 
-                if (_dispSettingsProp.Identify && hasConc && phdp.IdentificationList.Count > 0)
+                if (_dispSettingsProp.Identify && hasConc && dataPHProp.IdentificationList.Count > 0)
                 {
                     DrawHistogramCompounds(gr, hPlotBounds, true, image1.Element, map.TwoAxisScale.XMaxIntensity, map.TwoAxisScale.XMinIntensity);
                 }
@@ -491,7 +490,7 @@ namespace Calvetix.XB.Epma.Data
                     double step = (veTemp.Width - 1) / (double)maxY;
                     for (int i = 0; i < vPlots.Length; i++)
                     {
-                        int x = (int)(vPlots[(int)(i * cr2 / img_cr2)] * step + 0.5);
+                        int x = (int)(vPlots[(int)(i * cr2 / binWidth2)] * step + 0.5);
                         gr.DrawLine(_forePen, veTemp.Width, i, veTemp.Width - x - 1, i);
                     }
                 }
@@ -528,7 +527,7 @@ namespace Calvetix.XB.Epma.Data
                 gr.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.Half;
                 gr.DrawImage(veTemp, vPlotBounds);
 
-                if (_dispSettingsProp.Identify && hasConc && phdp.IdentificationList.Count > 0)
+                if (_dispSettingsProp.Identify && hasConc && dataPHProp.IdentificationList.Count > 0)
                 {
                     DrawHistogramCompounds(gr, vPlotBounds, false, image2.Element, map.TwoAxisScale.YMaxIntensity, map.TwoAxisScale.YMinIntensity);
                 }
@@ -557,7 +556,7 @@ namespace Calvetix.XB.Epma.Data
                 _twoAxisCancel = false;
             }
             var dataPHProp = this.DataListProp as DataPHListProp;
-            PhaseMapProp linemap = dataPHProp.LineMap;
+            PhaseMapProp lineMap = dataPHProp.LineMap;
             // In line mode only the background is drawn on the histogram images. No histograms are
             // computed.
             using (Graphics he = Graphics.FromImage(hhImage))
@@ -569,7 +568,7 @@ namespace Calvetix.XB.Epma.Data
             }
             MAImageProp image1;
             MAImageProp image2;
-            if (dataPHProp.GetTwoAxisImages(linemap.TwoAxisAssigned, out image1, out image2) == false)
+            if (dataPHProp.GetTwoAxisImages(lineMap.TwoAxisAssigned, out image1, out image2) == false)
             {
                 using (Graphics gr = Graphics.FromImage(scImage))
                 {
@@ -578,7 +577,7 @@ namespace Calvetix.XB.Epma.Data
                 return false;
             }
 
-            RectangleF bounds = GetTwoAxisViewBounds(linemap);
+            RectangleF bounds = GetTwoAxisViewBounds(lineMap);
             // One pixel per intensity unit, rounded up, limited to the target bitmap.
             Size plotSize = new Size(scImage.Width, scImage.Height);
             // At least one pixel, for a range of no width.
@@ -607,7 +606,7 @@ namespace Calvetix.XB.Epma.Data
                     PartialLineProp pl = null;
                     // A pixel belongs to the first visible line in the list that outlines it.
                     // Later lines through the same pixel are ignored.
-                    foreach (PartialLineProp l in linemap.PartialLines)
+                    foreach (PartialLineProp l in lineMap.PartialLines)
                     {
                         if (l.PlotStyle == LinePlotStyle.None || !PixelIsOutlineVisible(l, x, y))
                             continue;
@@ -656,7 +655,7 @@ namespace Calvetix.XB.Epma.Data
 
                 lock (this)
                 {
-                    if (_twoAxisCancel == true)
+                    if (_twoAxisCancel)
                         break;
                 }
                 if (this.TwoAxisReportProgress != null)
@@ -736,7 +735,7 @@ namespace Calvetix.XB.Epma.Data
                 }
 
                 gr.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
-                TwoAxisScale scale = linemap.TwoAxisScale;
+                TwoAxisScale scale = lineMap.TwoAxisScale;
                 string text = string.Format("{0:F0}", Math.Floor(scale.XMinIntensity));
                 SizeF textSize = gr.MeasureString(text, font);
                 gr.DrawString(text, font, _foreBrush, plotBounds.Left, (int)Math.Floor(plotBounds.Top - textSize.Height - 5.0f));

@@ -335,7 +335,7 @@ namespace Calvetix.XB.Epma.Data
                     type.PhaseIndex = prop.SelectedMapNo;
                 }
             }
-            return type; ;
+            return type;
         }
 
         /// <summary>
@@ -384,24 +384,24 @@ namespace Calvetix.XB.Epma.Data
             GetHistogramViewBounds(name, out min, out max);
 
             // プロット領域画像作成
-            Size plotRegtionImageSize = new Size();
+            Size plotRegionImageSize = new Size();
             // The plot is never wider than the data range in whole units, so a range of 120 on a
             // 500-pixel image gives 120 columns, which are stretched to the plot rectangle later.
             // It has at least 2 columns, so a range of one unit or less still has a column step.
-            plotRegtionImageSize.Width = Math.Max(2, Math.Min(histogramImage.Width, (int)Math.Ceiling(max - min)));
-            plotRegtionImageSize.Height = histogramImage.Height;
-            Bitmap plotRegtionImage = new Bitmap(plotRegtionImageSize.Width, plotRegtionImageSize.Height, PixelFormat.Format32bppArgb);
+            plotRegionImageSize.Width = Math.Max(2, Math.Min(histogramImage.Width, (int)Math.Ceiling(max - min)));
+            plotRegionImageSize.Height = histogramImage.Height;
+            Bitmap plotRegionImage = new Bitmap(plotRegionImageSize.Width, plotRegionImageSize.Height, PixelFormat.Format32bppArgb);
 
 
             // Width of one plot column in data units, e.g. min 0, max 1000, width 500 gives
             // 1000/499 ≈ 2.004. Width comes from histogramImage and max-min.
-            float interval = (float)((max - min) / (plotRegtionImageSize.Width - 1));
+            float interval = (float)((max - min) / (plotRegionImageSize.Width - 1));
             // Bins are counted with the rounded-up step so each bin spans a whole number of data
             // units; with interval 2.004 the step is 3, and only the first third of the
             // distribution array receives counts. The step is at least 1, also when min equals max.
             int intervalCeiling = Math.Max(1, (int)Math.Ceiling(interval));
 
-            int[] distribution = new int[plotRegtionImageSize.Width];
+            int[] distribution = new int[plotRegionImageSize.Width];
 
             for (int i = 0; i < ma.DataSize.Height; i++)
             {
@@ -446,9 +446,9 @@ namespace Calvetix.XB.Epma.Data
             // empty, maxCount is 1, so every bar has height 0.
             maxCount = Math.Max(1, (int)(maxCount * 1.1));
             Pen pen = new Pen(_dispSettingsProp.ForeColor);
-            using (Graphics graph = Graphics.FromImage(plotRegtionImage))
+            using (Graphics graph = Graphics.FromImage(plotRegionImage))
             {
-                graph.FillRectangle(Brushes.Transparent, 0, 0, plotRegtionImageSize.Width, plotRegtionImageSize.Height);
+                graph.FillRectangle(Brushes.Transparent, 0, 0, plotRegionImageSize.Width, plotRegionImageSize.Height);
                 for (int i = 0; i < distribution.Length; i++)
                 {
                     // Each column reads the bin holding its data value, (i * interval) /
@@ -458,14 +458,14 @@ namespace Calvetix.XB.Epma.Data
                     // Bar height is rounded to the nearest pixel in 0..Height-1. For example, with
                     // Height 200 and a count at half of maxCount, h = (int)(199 * 0.5 + 0.5) =
                     // 100.
-                    int h = (int)((plotRegtionImageSize.Height - 1) * (double)(count / (double)maxCount) + 0.5);
-                    graph.DrawLine(pen, i, plotRegtionImageSize.Height, i, plotRegtionImageSize.Height - h - 1);
+                    int h = (int)((plotRegionImageSize.Height - 1) * (double)(count / (double)maxCount) + 0.5);
+                    graph.DrawLine(pen, i, plotRegionImageSize.Height, i, plotRegionImageSize.Height - h - 1);
                 }
             }
 
             SolidBrush insideBG = new SolidBrush(_dispSettingsProp.InsideBGColor);
             Pen gridPen = new Pen(_dispSettingsProp.GridColor);
-            SolidBrush ForeBrush = new SolidBrush(_dispSettingsProp.ForeColor);
+            SolidBrush foreBrush = new SolidBrush(_dispSettingsProp.ForeColor);
 
             using (Graphics graph = Graphics.FromImage(histogramImage))
             {
@@ -484,7 +484,7 @@ namespace Calvetix.XB.Epma.Data
                     // grid line, except at the two edges, which already coincide with the frame.
                     float wStep = (rect.Width - 1) / 50F;
                     bool drawGrid = _dispSettingsProp.Grid;
-                    gridPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
+                    gridPen.DashStyle = DashStyle.Dot;
                     for (int i = 0; i < 51; i++)
                     {
                         int x = (int)(rect.Left + i * wStep);
@@ -512,15 +512,15 @@ namespace Calvetix.XB.Epma.Data
                     // the true range, e.g. 12.3..98.7 prints as 12 and 99.
                     string minText = string.Format("{0:F0}", Math.Floor(min));
                     SizeF minSize = graph.MeasureString(minText, font);
-                    graph.DrawString(minText, font, ForeBrush, rect.Left, rect.Bottom + 6);
+                    graph.DrawString(minText, font, foreBrush, rect.Left, rect.Bottom + 6);
 
                     string maxText = string.Format("{0:F0}", Math.Ceiling(max));
                     SizeF maxSize = graph.MeasureString(maxText, font);
-                    graph.DrawString(maxText, font, ForeBrush, rect.Right - maxSize.Width, rect.Bottom + 6);
+                    graph.DrawString(maxText, font, foreBrush, rect.Right - maxSize.Width, rect.Bottom + 6);
 
                     if (showElement)
                     {
-                        Brush brush = ForeBrush;
+                        Brush brush = foreBrush;
                         PhaseMapProp map = prop.SelectedMap;
                         if (map != null)
                         {
@@ -536,9 +536,9 @@ namespace Calvetix.XB.Epma.Data
 
                     // Nearest-neighbour with half-pixel offset stretches each column into a solid
                     // block without blending the bar edges.
-                    graph.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
-                    graph.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.Half;
-                    graph.DrawImage(plotRegtionImage, rect);
+                    graph.InterpolationMode = InterpolationMode.NearestNeighbor;
+                    graph.PixelOffsetMode = PixelOffsetMode.Half;
+                    graph.DrawImage(plotRegionImage, rect);
 
                     // Compound marks are drawn only when identification is on, concentration data
                     // exists and there is at least one identification entry.
@@ -553,22 +553,20 @@ namespace Calvetix.XB.Epma.Data
             outsideBG.Dispose();
             insideBG.Dispose();
             gridPen.Dispose();
-            ForeBrush.Dispose();
+            foreBrush.Dispose();
 
-            plotRegtionImage.Dispose();
+            plotRegionImage.Dispose();
             
-            return true; ;
+            return true;
         }
 
         // ヒストグラム作成をキャンセルする
         public void CancelHistogramImage()
         {
-#pragma warning disable 0618         
             lock (this)
             {
                 _histogramCancel = true;
             }
-#pragma warning restore 0618         
         }
 
         /// <summary>
@@ -731,8 +729,8 @@ namespace Calvetix.XB.Epma.Data
             Size size = new Size(prop.PhaseMapWidth, prop.PhaseMapHeight);
 
             // 相イメージリストを作成する
-            Bitmap histImage = new Bitmap(size.Width, size.Height, PixelFormat.Format32bppArgb);
-            using (Graphics graph = Graphics.FromImage(histImage))
+            Bitmap compositeImage = new Bitmap(size.Width, size.Height, PixelFormat.Format32bppArgb);
+            using (Graphics graph = Graphics.FromImage(compositeImage))
             {
                 graph.FillRectangle(Brushes.Transparent, 0, 0, size.Width, size.Height);
                 // Phase layers are drawn in list order at the origin, so later phases cover
@@ -775,11 +773,11 @@ namespace Calvetix.XB.Epma.Data
                 // hit-test the drawn map.
                 maPos = GetPhaseMapPlotBounds(prop.PhaseMapWidth, prop.PhaseMapHeight, mapImage);
 
-                graph.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
-                graph.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.Half;
-                graph.DrawImage(histImage, maPos);
+                graph.InterpolationMode = InterpolationMode.NearestNeighbor;
+                graph.PixelOffsetMode = PixelOffsetMode.Half;
+                graph.DrawImage(compositeImage, maPos);
             }
-            histImage.Dispose();
+            compositeImage.Dispose();
 
             return maPos;
         }
@@ -787,12 +785,10 @@ namespace Calvetix.XB.Epma.Data
         // 相マッピングイメージの作成をキャンセルする
         public void CancelPhaseMapImage()
         {
-#pragma warning disable 0618         
             lock (this)
             {
                 _phaseMapCancel = true;
             }
-#pragma warning disable 0618         
         }
         
         public void DrawPhaseMapBGImage(int mapNo, Bitmap bgImage)
@@ -808,7 +804,7 @@ namespace Calvetix.XB.Epma.Data
             {
                 using (Graphics graph = Graphics.FromImage(bgImage))
                 {
-                    graph.FillRectangle(_outsideBGBrush, 0, 0, bgImage.Width, bgImage.Height); ;
+                    graph.FillRectangle(_outsideBGBrush, 0, 0, bgImage.Width, bgImage.Height);
                 }
                 return;
             }
