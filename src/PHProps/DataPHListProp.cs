@@ -378,18 +378,18 @@ namespace Calvetix.XB.Epma.Data.PHProps
             {
                 // Empty parts from doubled, leading or trailing commas are skipped, so "Fe,,Si,"
                 // yields Fe and Si. A null MatrixElement throws here.
-                string[] ss1 = this.MatrixElement.Split(',');
+                string[] parts = this.MatrixElement.Split(',');
 
-                List<string> ss2 = new List<string>();
+                List<string> names = new List<string>();
 
-                for (int i = 0; i < ss1.Length; i++)
+                for (int i = 0; i < parts.Length; i++)
                 {
-                    if (!string.IsNullOrEmpty(ss1[i]))
+                    if (!string.IsNullOrEmpty(parts[i]))
                     {
-                        ss2.Add(ss1[i]);
+                        names.Add(parts[i]);
                     }
                 }
-                return ss2;
+                return names;
             }
             set
             {
@@ -441,12 +441,12 @@ namespace Calvetix.XB.Epma.Data.PHProps
         /// <summary>
         /// 元素からコンセントレーションのリストを作成します。
         /// </summary>
-        /// <param name="ConcList"></param>
+        /// <param name="concList"></param>
         /// <param name="elements"></param>
         /// <param name="unit"></param>
-        public static void PrepareConcList(Dictionary<Element, double> ConcList, PropsList<ElementProp> elements, ElementUnit unit)
+        public static void PrepareConcList(Dictionary<Element, double> concList, PropsList<ElementProp> elements, ElementUnit unit)
         {
-            ConcList.Clear();
+            concList.Clear();
 
             double mole = 0;
             List<double> molList = new List<double>();
@@ -471,13 +471,13 @@ namespace Calvetix.XB.Epma.Data.PHProps
                     // For Concentration the values are taken as given; any other unit falls
                     // through to the weighted branch, where molList is empty and indexing it
                     // throws.
-                    ConcList.Add(elements[i].Element, elements[i].Value);
+                    concList.Add(elements[i].Element, elements[i].Value);
                 }
                 else
                 {
                     // An empty element list or all-zero values make mole zero, giving NaN here.
-                    // Adding the same element twice throws, since ConcList is a dictionary.
-                    ConcList.Add(elements[i].Element, molList[i] / mole * 100);
+                    // Adding the same element twice throws, since concList is a dictionary.
+                    concList.Add(elements[i].Element, molList[i] / mole * 100);
                 }
             }
         }
@@ -975,15 +975,15 @@ namespace Calvetix.XB.Epma.Data.PHProps
         {
             for (int i = 0; i < dst.PhaseMapList.Count; i++)
             {
-                PhaseMapProp dst_map = dst.PhaseMapList[i];
-                PhaseMapProp src_map = this.PhaseMapList[i];
-                for (int j = 0; j < dst_map.PhaseList.Count; j++)
+                PhaseMapProp dstMap = dst.PhaseMapList[i];
+                PhaseMapProp srcMap = this.PhaseMapList[i];
+                for (int j = 0; j < dstMap.PhaseList.Count; j++)
                 {
-                    MemoryStream ms = src_map.PhaseList[j].StorePhaseImage();
+                    MemoryStream ms = srcMap.PhaseList[j].StorePhaseImage();
                     if (ms != null)
                     {
                         ms.Position = 0;
-                        dst_map.PhaseList[j].RestorePhaseImage(ms);
+                        dstMap.PhaseList[j].RestorePhaseImage(ms);
                     }
                 }
             }

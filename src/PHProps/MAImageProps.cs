@@ -499,9 +499,9 @@ namespace Calvetix.XB.Epma.Data.PHProps
             // _compRate.
             if (this.CompositionUnit == ElementUnit.Valence)
             {
-                foreach (ElementProp elements in CompositionList)
+                foreach (ElementProp element in CompositionList)
                 {
-                    this._atomicWeight += ServiceBase<ConfigService>.Provider.Elements[elements.Element].PhysicalConst.AtomicWeight * elements.Value;
+                    this._atomicWeight += ServiceBase<ConfigService>.Provider.Elements[element.Element].PhysicalConst.AtomicWeight * element.Value;
                 }
             }
             else
@@ -1043,16 +1043,16 @@ namespace Calvetix.XB.Epma.Data.PHProps
         {
             if ( ignoreOrder )
             {
-                List<string> lits = new List<string>();
-                lits.Add(this.Name1);
-                lits.Add(this.Name2);
-                lits.Add(this.Name3);
+                List<string> names = new List<string>();
+                names.Add(this.Name1);
+                names.Add(this.Name2);
+                names.Add(this.Name3);
                 // Each of p's names takes one matching name out of this instance's names, so a
                 // repeated name must be repeated in both. A null p throws here, unlike the ordered
                 // comparison.
-                if ( lits.Remove( p.Name1 ) &&
-                    lits.Remove(p.Name2) &&
-                    lits.Remove(p.Name3))
+                if ( names.Remove( p.Name1 ) &&
+                    names.Remove(p.Name2) &&
+                    names.Remove(p.Name3))
                 {
                     return true;
                 }
@@ -1253,7 +1253,7 @@ namespace Calvetix.XB.Epma.Data.PHProps
 
         #region メソッド
         #region 内部メソッド
-        public static ColorLevelProp Create(int minInt, int maxInt, int colorCount, Color minColor, bool bColorLevelAdjust)
+        public static ColorLevelProp Create(int minInt, int maxInt, int colorCount, Color minColor, bool adjustColorLevel)
         {
             ColorLevelProp colorLevelProp = new ColorLevelProp();
             // colorCount must be at least 1. Zero makes colorArray empty, and the later reads of
@@ -1266,7 +1266,6 @@ namespace Calvetix.XB.Epma.Data.PHProps
             maxInt *= 1000;
             minInt *= 1000;
 
-            bool adjustColorLevel = bColorLevelAdjust;
             for (int workCount = 1; workCount <= colorCount; workCount++)
             {
                 if (workCount == 1)

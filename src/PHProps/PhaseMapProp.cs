@@ -421,8 +421,7 @@ namespace Calvetix.XB.Epma.Data.PHProps
             PhaseAreaProp pap = new PhaseAreaProp();
             // The element list is cloned so that later changes to the caller's CombinationProp do
             // not change this area.
-            CombinationProp nwCP = Clone(c) as CombinationProp;
-            pap.Elements = nwCP;
+            pap.Elements = Clone(c) as CombinationProp;
             // Point slots run from 1 to 9, so list index 0 goes to point 1. Points past the ninth
             // are silently dropped by the indexer. Count is not updated here and stays at the
             // value the constructor gave it, 4, whatever the length of areaPoints.
@@ -445,8 +444,7 @@ namespace Calvetix.XB.Epma.Data.PHProps
         public PhaseAreaProp AddPhaseArea(CombinationProp c, List<float[]> areaPoints)
         {
             PhaseAreaProp pap = new PhaseAreaProp();
-            CombinationProp nwCP = Clone(c) as CombinationProp;
-            pap.Elements = nwCP;
+            pap.Elements = Clone(c) as CombinationProp;
             // This is the same mapping as the PointF overload: index 0 goes to point 1, the ninth
             // point is the last one stored, and Count is left unchanged.
             for (int i = 0; i < areaPoints.Count; i++)
@@ -692,31 +690,31 @@ namespace Calvetix.XB.Epma.Data.PHProps
                             switch (i)
                             {
                                 case 1:
-                                    this[Item.Point1X] = (float)value;
+                                    this[Item.Point1X] = value;
                                     break;
                                 case 2:
-                                    this[Item.Point2X] = (float)value;
+                                    this[Item.Point2X] = value;
                                     break;
                                 case 3:
-                                    this[Item.Point3X] = (float)value;
+                                    this[Item.Point3X] = value;
                                     break;
                                 case 4:
-                                    this[Item.Point4X] = (float)value;
+                                    this[Item.Point4X] = value;
                                     break;
                                 case 5:
-                                    this[Item.Point5X] = (float)value;
+                                    this[Item.Point5X] = value;
                                     break;
                                 case 6:
-                                    this[Item.Point6X] = (float)value;
+                                    this[Item.Point6X] = value;
                                     break;
                                 case 7:
-                                    this[Item.Point7X] = (float)value;
+                                    this[Item.Point7X] = value;
                                     break;
                                 case 8:
-                                    this[Item.Point8X] = (float)value;
+                                    this[Item.Point8X] = value;
                                     break;
                                 case 9:
-                                    this[Item.Point9X] = (float)value;
+                                    this[Item.Point9X] = value;
                                     break;
                             }
                             break;
@@ -726,31 +724,31 @@ namespace Calvetix.XB.Epma.Data.PHProps
                             switch (i)
                             {
                                 case 1:
-                                    this[Item.Point1Y] = (float)value;
+                                    this[Item.Point1Y] = value;
                                     break;
                                 case 2:
-                                    this[Item.Point2Y] = (float)value;
+                                    this[Item.Point2Y] = value;
                                     break;
                                 case 3:
-                                    this[Item.Point3Y] = (float)value;
+                                    this[Item.Point3Y] = value;
                                     break;
                                 case 4:
-                                    this[Item.Point4Y] = (float)value;
+                                    this[Item.Point4Y] = value;
                                     break;
                                 case 5:
-                                    this[Item.Point5Y] = (float)value;
+                                    this[Item.Point5Y] = value;
                                     break;
                                 case 6:
-                                    this[Item.Point6Y] = (float)value;
+                                    this[Item.Point6Y] = value;
                                     break;
                                 case 7:
-                                    this[Item.Point7Y] = (float)value;
+                                    this[Item.Point7Y] = value;
                                     break;
                                 case 8:
-                                    this[Item.Point8Y] = (float)value;
+                                    this[Item.Point8Y] = value;
                                     break;
                                 case 9:
-                                    this[Item.Point9Y] = (float)value;
+                                    this[Item.Point9Y] = value;
                                     break;
                             }
                             break;
@@ -760,31 +758,31 @@ namespace Calvetix.XB.Epma.Data.PHProps
                             switch (i)
                             {
                                 case 1:
-                                    this[Item.Point1C] = (float)value;
+                                    this[Item.Point1C] = value;
                                     break;
                                 case 2:
-                                    this[Item.Point2C] = (float)value;
+                                    this[Item.Point2C] = value;
                                     break;
                                 case 3:
-                                    this[Item.Point3C] = (float)value;
+                                    this[Item.Point3C] = value;
                                     break;
                                 case 4:
-                                    this[Item.Point4C] = (float)value;
+                                    this[Item.Point4C] = value;
                                     break;
                                 case 5:
-                                    this[Item.Point5C] = (float)value;
+                                    this[Item.Point5C] = value;
                                     break;
                                 case 6:
-                                    this[Item.Point6C] = (float)value;
+                                    this[Item.Point6C] = value;
                                     break;
                                 case 7:
-                                    this[Item.Point7C] = (float)value;
+                                    this[Item.Point7C] = value;
                                     break;
                                 case 8:
-                                    this[Item.Point8C] = (float)value;
+                                    this[Item.Point8C] = value;
                                     break;
                                 case 9:
-                                    this[Item.Point9C] = (float)value;
+                                    this[Item.Point9C] = value;
                                     break;
                             }
                             break;
