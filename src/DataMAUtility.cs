@@ -302,26 +302,26 @@ namespace Calvetix.XB.Epma.Data
             for (int i = 0; i < elements.Count; i++)
             {
                 Element element = elements[i].Element;
-                string base_element = element.ToString();
+                string baseElement = element.ToString();
                 foreach (MAImageProp mapProp in maImages)
                 {
                     if (mapProp.Element == element)
                     {
                         if (mapProp.Name != mapProp.DisplayName)
                         {
-                            base_element = "(" + mapProp.DisplayName + ")";
+                            baseElement = "(" + mapProp.DisplayName + ")";
                         }
                     }
                 }
 
                 if (elementUnit == ElementUnit.Concentration)
                 {
-                    rst += base_element + "(" + elements[i].Value.ToString(format) + ")";
+                    rst += baseElement + "(" + elements[i].Value.ToString(format) + ")";
                 }
                 else
                 {
                     string valueStr = (elements[i].Value == 1) ? String.Empty : elements[i].Value.ToString(format);
-                    rst += base_element + valueStr;
+                    rst += baseElement + valueStr;
                 }
             }
             return rst;

@@ -13,7 +13,7 @@ namespace Calvetix.XB.Epma.Data
 	    /// <summary>
 	    /// Recomputed on every redraw. It stays 0 until a bitmap is drawn.
 	    /// </summary>
-	    private int FRAME = 0;				// ビットマップ上下の極値領域の高さ
+	    private int overUnderHeight = 0;				// ビットマップ上下の極値領域の高さ
 
 	    private Color ClrOver;				// 極値上の色
 	    private Color ClrUnder;				// 極値下の色
@@ -136,9 +136,9 @@ namespace Calvetix.XB.Epma.Data
 		    }
 
 		    // 極値領域の高さを大まかに算出
-		    FRAME = (int)(0.01*height);
-		    RectangleF rcTop = new RectangleF( 0, 0, width, (FRAME+1) );
-		    RectangleF rcBtm = new RectangleF( 0, (height-FRAME-1), width, (FRAME+1) );
+		    overUnderHeight = (int)(0.01*height);
+		    RectangleF rcTop = new RectangleF( 0, 0, width, (overUnderHeight+1) );
+		    RectangleF rcBtm = new RectangleF( 0, (height-overUnderHeight-1), width, (overUnderHeight+1) );
 
 		    if( bSolid )
 		    {
@@ -174,28 +174,28 @@ namespace Calvetix.XB.Epma.Data
 		    g.DrawLine( pen, rcBtm.X + rcBtm.Width - len, rcBtm.Top, rcBtm.X + rcBtm.Width, rcBtm.Top );
             }
 
-		    // Gradient palettes get 16 tick divisions. With height 300 and FRAME 3, tick 1 sits at
+		    // Gradient palettes get 16 tick divisions. With height 300 and overUnderHeight 3, tick 1 sits at
 		    // 294 * 1 / 16 = 18, drawn at y 21.
 		    int nColorCount = 16;
-		    if( bSolid==true ) nColorCount = arrColors.Length;
+		    if( bSolid ) nColorCount = arrColors.Length;
 		    // ブロックの境界線
 		    if( 2 < nColorCount )
 		    {
 			    for( int i=1; i<=nColorCount-1; i++ )
 			    {
 				    int ry;
-				    if( bSolid == true )
+				    if( bSolid )
 				    {
 					    ry = BlockEndPoint( i, height );
 				    }
 				    else
 				    {
-					    ry = (int)(i*1.0/nColorCount*(height-2*FRAME));	
+					    ry = (int)(i*1.0/nColorCount*(height-2*overUnderHeight));	
 				    }
                     using (pen = new Pen(Color.Black, 1))
                     { 
-					    g.DrawLine( pen, 0, ry + FRAME, len, ry + FRAME );
-					    g.DrawLine( pen, width, ry + FRAME, width-len, ry + FRAME );
+					    g.DrawLine( pen, 0, ry + overUnderHeight, len, ry + overUnderHeight );
+					    g.DrawLine( pen, width, ry + overUnderHeight, width-len, ry + overUnderHeight );
                     }
 			    }
 		    }
@@ -229,17 +229,17 @@ namespace Calvetix.XB.Epma.Data
         /// <returns>極値領域の高さ</returns>
 	    public int BitmapOverUnderHeight
 	    {
-		    get { return FRAME; }
+		    get { return overUnderHeight; }
 	    }
 
         #region プライベートメソッド
         /// <summary>
         /// Block boundary within the area between the end bands. For example, 4 colours, height 300
-        /// and FRAME 3 put the end of block 1 at 294 * 1 / 4 = 73.
+        /// and overUnderHeight 3 put the end of block 1 at 294 * 1 / 4 = 73.
         /// </summary>
         private int BlockEndPoint(int nBlock, int height)
 	    {
-		    return nBlock*(height-2*FRAME)/arrColors.Length;
+		    return nBlock*(height-2*overUnderHeight)/arrColors.Length;
 	    }
 
         private void DrawSolid(Graphics g, int width, int height)
@@ -248,7 +248,7 @@ namespace Calvetix.XB.Epma.Data
 		    {
 			    for( int i=0; i<arrColors.Length; i++ )
 			    {
-				    Rectangle rt = new Rectangle( 0, BlockEndPoint( i, height )+FRAME, width, BlockEndPoint( i+1, height )+FRAME );
+				    Rectangle rt = new Rectangle( 0, BlockEndPoint( i, height )+overUnderHeight, width, BlockEndPoint( i+1, height )+overUnderHeight );
 				    // Colours are drawn reversed, so the last array entry is at the top and entry
 				    // 0 at the bottom.
 				    SolidBrush b = new SolidBrush( arrColors[arrColors.Length-i-1] );
@@ -261,7 +261,7 @@ namespace Calvetix.XB.Epma.Data
         {
             if (0 < width && 0 < height)
             {
-                RectangleF rect = new RectangleF(0, FRAME, width, height - 2 * FRAME);
+                RectangleF rect = new RectangleF(0, overUnderHeight, width, height - 2 * overUnderHeight);
                 // Vertical brush from the over colour at the top to the under colour at the
                 // bottom.
                 LinearGradientBrush brush = new LinearGradientBrush(rect, ClrOver, ClrUnder, LinearGradientMode.Vertical);
