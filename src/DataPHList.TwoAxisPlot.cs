@@ -144,17 +144,17 @@ namespace Calvetix.XB.Epma.Data
                     if (map.AnalyzeMode == AnalyzeMode.PartialArea && !(PixelIsVisible(inData, x, y)))
                         continue;
 
-                    float gr1 = image1.GetDataAt(x, y, hasConc);
-                    float gr2 = image2.GetDataAt(x, y, hasConc);
+                    float value1 = image1.GetDataAt(x, y, hasConc);
+                    float value2 = image2.GetDataAt(x, y, hasConc);
                     // Pixels whose value pair falls outside the view range add nothing to the plot
                     // or to either histogram.
-                    if (bounds.Left <= gr1 && gr1 <= bounds.Right && bounds.Top <= gr2 && gr2 <= bounds.Bottom)
+                    if (bounds.Left <= value1 && value1 <= bounds.Right && bounds.Top <= value2 && value2 <= bounds.Bottom)
                     {
                         int ix;
                         int iy;
 
-                        ix = (int)((gr1 - bounds.Left) / cr1);
-                        iy = (int)((gr2 - bounds.Top) / cr2);
+                        ix = (int)((value1 - bounds.Left) / cr1);
+                        iy = (int)((value2 - bounds.Top) / cr2);
                         if (plotStyle != PHPlotStyle.Plot)
                         {
                             if (plotStyle != PHPlotStyle.Phase)
@@ -198,8 +198,8 @@ namespace Calvetix.XB.Epma.Data
                         // Histogram bins come from the value in data steps divided by the bin
                         // width. They do not come from the plot column, so bins are uniform in
                         // steps.
-                        ix = (int)(image1.StepC * (gr1 - bounds.Left) / binWidth1);
-                        iy = (int)(image2.StepC * (gr2 - bounds.Top) / binWidth2);
+                        ix = (int)(image1.StepC * (value1 - bounds.Left) / binWidth1);
+                        iy = (int)(image2.StepC * (value2 - bounds.Top) / binWidth2);
                         hPlots[ix]++;
                         vPlots[iy]++;
                     }
@@ -616,15 +616,15 @@ namespace Calvetix.XB.Epma.Data
                     if (pl == null)
                         continue;
 
-                    float gr1 = image1.GetDataAt(x, y, hasConc);
-                    float gr2 = image2.GetDataAt(x, y, hasConc);
-                    if (bounds.Left <= gr1 && gr1 <= bounds.Right && bounds.Top <= gr2 && gr2 <= bounds.Bottom)
+                    float value1 = image1.GetDataAt(x, y, hasConc);
+                    float value2 = image2.GetDataAt(x, y, hasConc);
+                    if (bounds.Left <= value1 && value1 <= bounds.Right && bounds.Top <= value2 && value2 <= bounds.Bottom)
                     {
                         int ix;
                         int iy;
 
-                        ix = (int)((gr1 - bounds.Left) * cr1 + 0.5);
-                        iy = (int)((gr2 - bounds.Top) * cr2 + 0.5);
+                        ix = (int)((value1 - bounds.Left) * cr1 + 0.5);
+                        iy = (int)((value2 - bounds.Top) * cr2 + 0.5);
                         SetPixel(scData, ix, iy, pl.LineColor);
                         // Only Line style collects points to join. Other visible styles show just
                         // the single dots.

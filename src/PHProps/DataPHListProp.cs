@@ -141,7 +141,7 @@ namespace Calvetix.XB.Epma.Data.PHProps
             }
             for (int i = 0; i < this.PhaseMapList.Count; i++)
             {
-                this.PhaseMapList[i].CopyPhseMapPropProperties(destination.PhaseMapList[i]);
+                this.PhaseMapList[i].CopyPhaseMapPropProperties(destination.PhaseMapList[i]);
             }
 
 

@@ -256,7 +256,7 @@ namespace Calvetix.XB.Epma.Data.PHProps
         /// プロパティ情報の更新
         /// </summary>
         /// <param name="destProp">コピー先フェーズマッププロパティ</param>
-        internal void CopyPhseMapPropProperties(PhaseMapProp destProp)
+        internal void CopyPhaseMapPropProperties(PhaseMapProp destProp)
         {
             // Only the fields outside the PropsBase items are transferred here; items such as
             // Name, PhaseList and the partial areas are not touched. TwoAxisScale and
